@@ -126,7 +126,7 @@ namespace ZenleVia.PlanetFactory
 			{
 				// The state type needs a public constructor taking only a CameraManager, so types
 				// like FlyAroundLikeCrazyState with an extra duration parameter throw here.
-				s = (CameraState)Activator.CreateInstance(t, this);
+				s = (CameraState)Activator.CreateInstance(t, new object[] { this });
 				stateCache.Add(t, s);
 			}
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
 using UnityEngine;
-using ZenleVia.Util.Logging;
 
 namespace ZenleVia.PlanetFactory
 {

@@ -112,7 +112,7 @@ namespace ZenleVia.PlanetFactory
         }
 
 
-        public void UpdateHover(HexSphere activeSphere)
+        public void UpdateHover(HexSphere.HexSphere activeSphere)
         {
             // A hold is cancelled as soon as the pointer leaves the tile it started on, so a build
             // or remove never lands on a different tile.

@@ -2,7 +2,6 @@ using ZenleVia.PlanetFactory.HexSphere;
 using ZenleVia.UnityUtils.Runtime;
 using ZenleVia.UnityUtils.Runtime.ActionStacks;
 using ZenleVia.UnityUtils.Runtime.ActionStacks.Actions;
-using ZenleVia.UnityUtils.Runtime.Interactions;
 using Unity.Netcode;
 using UnityEngine;
 

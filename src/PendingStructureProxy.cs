@@ -1,7 +1,5 @@
-using ZenleVia.PlanetFactory.Buildings;
 using ZenleVia.PlanetFactory.Databases;
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
-using ZenleVia.Util;
 using Unity.Netcode;
 
 namespace ZenleVia.PlanetFactory

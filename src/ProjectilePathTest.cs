@@ -1,6 +1,5 @@
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
 using ZenleVia.UnityUtils.Common;
-using ZenleVia.Util.Logging;
 using ZenleVia.Util.UniTerminal;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using ZenleVia.Util.Common;
 using ZenleVia.PlanetFactory.Databases;
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
 using Unity.Netcode;

@@ -1,7 +1,6 @@
 using ZenleVia.PlanetFactory.HexSphere;
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
 using ZenleVia.UnityUtils.Common;
-using ZenleVia.Util.Logging;
 using ZenleVia.Util.UniTerminal;
 using UnityEngine;
 

@@ -340,6 +340,15 @@ namespace ZenleVia.PlanetFactory.HexSphere
 
         private void GenerateInnerSphere()
         {
+            // A plain sphere at the tiles' base radius, so a destroyed tile shows a core, not a hole.
+            var innerSphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            innerSphere.name = "InnerSphere";
+            // Raycasts must keep hitting the planet's own collider and its tiles.
+            DestroyImmediate(innerSphere.GetComponent<Collider>());
+            innerSphere.transform.SetParent(transform, false);
+            innerSphere.transform.localScale = Vector3.one * (Radius * 2f);
+            if (innerSphereMat != null)
+                innerSphere.GetComponent<MeshRenderer>().material = innerSphereMat;
         }
 
         /// <summary>

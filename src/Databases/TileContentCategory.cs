@@ -1,0 +1,9 @@
+namespace ZenleVia.PlanetFactory.Databases
+{
+    public enum TileContentCategory
+    {
+        None,
+        Structure,
+        Feature,
+    }
+}

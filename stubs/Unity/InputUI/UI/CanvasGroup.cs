@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.CanvasGroup (Unity UI): held alpha/interactable/blocksRaycasts values.
+namespace UnityEngine
+{
+    public sealed class CanvasGroup : Behaviour
+    {
+        [field: SerializeField] public float alpha { get; set; } = 1f;
+        [field: SerializeField] public bool interactable { get; set; } = true;
+        [field: SerializeField] public bool blocksRaycasts { get; set; } = true;
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.Gizmos (Unity engine): editor debug drawing; accepted and ignored.
+namespace UnityEngine
+{
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+        public static void DrawSphere(Vector3 center, float radius) { }
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+    }
+}
