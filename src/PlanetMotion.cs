@@ -100,7 +100,7 @@ namespace ZenleVia.PlanetFactory
             ulong clientID = rpcParams.Receive.SenderClientId;
             // Allows the planet object's owner or an admin; every other sender is logged and
             // ignored.
-            if (clientID != OwnerClientId && !PlayerManager.Instance.AdminManager.IsAdmin(clientID))
+            if (clientID != playerID && !PlayerManager.Instance.AdminManager.IsAdmin(clientID))
             {
                 DLogger.LogWarning($"Client {clientID} attempted to set rotation speed without permission.");
                 return;

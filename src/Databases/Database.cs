@@ -103,7 +103,7 @@ namespace ZenleVia.PlanetFactory.Databases
 
         protected virtual async Task Initialize()
         {
-            lookup = new Dictionary<TKey, TValue>();
+            lookup ??= new Dictionary<TKey, TValue>();
 
             var loadTasks = new List<Task<SubDatabase<TValue, TWrapper>>>();
             foreach (var reference in SubDatabaseReferences)

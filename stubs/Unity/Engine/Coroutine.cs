@@ -48,6 +48,7 @@ namespace UnityEngine
                 bool more;
                 try { more = top.MoveNext(); }
                 catch (Exception e) { Debug.LogException(e, owner); Stop(); return; }
+                if (done) return; // stopped from inside its own step
                 if (!more) { stack.Pop(); continue; }
                 var cur = top.Current;
                 if (cur is IEnumerator nested) { stack.Push(nested); continue; }

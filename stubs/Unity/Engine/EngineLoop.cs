@@ -79,6 +79,7 @@ namespace UnityEngine
         public static void Reset()
         {
             SynchronizationContext.SetSynchronizationContext(context);
+            context.Pump(); // in-flight continuations (e.g. asset loads) finish before the world is cleared
             Guard(OnReset);
             foreach (var go in SceneObjects.ToArray()) if (go.transform.parent == null) DestroyGameObjectNow(go);
             foreach (var go in SceneObjects.ToArray()) DestroyGameObjectNow(go);
@@ -133,6 +134,9 @@ namespace UnityEngine
             pendingDestroys.RemoveAll(p => p.due <= time);
             foreach (var (obj, _) in due) if (!obj.destroyed) obj.DestroyNow();
         }
+
+        // Runs the action in the loop's next continuation pump (inside a frame, on the loop's thread).
+        internal static void Post(Action action) => context.Post(_ => action(), null);
 
         internal static void ScheduleDestroy(Object obj, float delay)
             => pendingDestroys.Add((obj, delay > 0f ? time + delay : float.NegativeInfinity));

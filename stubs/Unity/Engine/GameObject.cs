@@ -120,12 +120,14 @@ namespace UnityEngine
             return default;
         }
 
+        // The object itself is always searched; inactive children only when asked.
         internal static IEnumerable<GameObject> Walk(GameObject root, bool includeInactive)
         {
-            if (root.destroyed || (!includeInactive && !root.activeInHierarchy)) yield break;
+            if (root.destroyed) yield break;
             yield return root;
             foreach (var child in root.transformValue.children.ToArray())
-                foreach (var g in Walk(child.gameObject, includeInactive)) yield return g;
+                if (includeInactive || child.gameObject.activeInHierarchy)
+                    foreach (var g in Walk(child.gameObject, includeInactive)) yield return g;
         }
 
         internal override void DestroyNow() => EngineLoop.DestroyGameObjectNow(this);

@@ -17,9 +17,13 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             internal Task<TObject> task;
         }
 
+        // Result and Status are there at once; Task completes in the loop's next continuation pump, as a load never
+        // completes inside the call in Unity.
         internal AsyncOperationHandle(TObject result, bool succeeded)
         {
-            op = new Operation { result = result, status = succeeded ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed, task = System.Threading.Tasks.Task.FromResult(result) };
+            var tcs = new TaskCompletionSource<TObject>();
+            op = new Operation { result = result, status = succeeded ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed, task = tcs.Task };
+            EngineLoop.Post(() => tcs.TrySetResult(result));
         }
 
         public bool IsValid() => op != null && !op.released;
