@@ -84,7 +84,7 @@ namespace ZenleVia.PlanetFactory
 
         public override void OnFinish()
         {
-            IsDone = true;
+            OnInterrupt();
         }
 
         #region Target Management

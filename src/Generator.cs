@@ -17,7 +17,7 @@ namespace ZenleVia.PlanetFactory
         /// </summary>
         protected override void Produce()
         {
-            ConsumeFromInput(inputBuffers[0].itemID, 1);
+            ConsumeFromInput(0, 1);
         }
     }
 }

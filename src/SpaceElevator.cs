@@ -11,7 +11,7 @@ namespace ZenleVia.PlanetFactory
         [SerializeField] private float processingInterval = 1f;
 
         private readonly List<HexTile> inputTiles = new();
-        public IReadOnlyList<HexTile> InputTiles => inputTiles;
+        public IReadOnlyList<HexTile> InputTiles => ParentTile != null ? ParentTile.Neighbors : inputTiles;
 
         private readonly List<ItemStack> currentlyProcessing = new();
 

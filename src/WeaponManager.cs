@@ -179,7 +179,7 @@ namespace ZenleVia.PlanetFactory
 
             if (sourceTile == null)
             {
-                return AttackResult.InvalidTile;
+                return bypassValidation ? AttackResult.InvalidTile : AttackResult.NoRockets;
             }
             
             // Read only after the null check above, since sourceTile is dereferenced here.

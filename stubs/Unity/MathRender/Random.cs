@@ -5,6 +5,9 @@ namespace UnityEngine
     {
         private static System.Random rng = new System.Random();
 
+        // Reseeds the sequence: the same seed gives the same numbers.
+        public static void InitState(int seed) => rng = new System.Random(seed);
+
         // Uniform in [0, 1], both ends included.
         public static float value => rng.Next(0, 0x1000001) / (float)0x1000000;
 

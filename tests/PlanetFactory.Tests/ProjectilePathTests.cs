@@ -1,0 +1,101 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using ZenleVia.PlanetFactory.HexSphere.Tiles;
+using ZenleVia.PlanetFactory.Utils;
+using ZenleVia.Util.UniTerminal;
+
+namespace ZenleVia.PlanetFactory.Tests
+{
+    public class ProjectilePathTests : GameTest
+    {
+        static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f) =>
+            Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");
+
+        [Fact]
+        public void PathSamplesSubdivisionsPlusOnePointsFromTileToTileFollowsAMovedTargetAndIsBuiltByTheConsole()
+        {
+            var host = BootAndHost();
+            NetworkPlanet home = host.PlayerPlanet, hub = PlanetManager.Instance.HubPlanet;
+            HexTile from = home.HexSphere.GetTile(0), to = hub.HexSphere.GetTile(7);
+            Vector3 a = from.WorldPosition, b = to.WorldPosition;
+            float distance = Vector3.Distance(a, b);
+
+            var path = new ProjectilePath(home, from, hub, to).WithArcHeight(0f).WithSubdivisions(4);
+            foreach (float t in new[] { -1f, 0f }) Near(a, path.SamplePoint(t));
+            foreach (float t in new[] { 1f, 2f }) Near(b, path.SamplePoint(t));
+            // Point 2 of 4 is the Bezier midpoint with control points 0.3*distance out along each tile's normal.
+            Near((a + b) / 2 + 0.375f * 0.3f * distance * (from.Normal + to.Normal), path.SamplePoint(0.5f), 1e-2f);
+            // Straight between points, bent at them.
+            Near((path.SamplePoint(0.25f) + path.SamplePoint(0.5f)) / 2, path.SamplePoint(0.375f));
+            Assert.True(Vector3.Distance((a + path.SamplePoint(0.5f)) / 2, path.SamplePoint(0.25f)) > 0.1f);
+            float sum = 0;
+            for (int i = 0; i < 4; i++) sum += Vector3.Distance(path.SamplePoint(i / 4f), path.SamplePoint((i + 1) / 4f));
+            Assert.Equal(sum, path.Length, 2);
+
+            Vector3 flat = path.SamplePoint(0.5f);
+            Assert.True(Vector3.Distance(flat, path.WithArcHeight(5f).SamplePoint(0.5f)) > 1f, "arc height ignored");
+            Near(b, path.SamplePoint(1f));
+
+            // One subdivision (also the floor for 0) is the straight line.
+            foreach (int n in new[] { 1, 0 })
+            {
+                path.WithSubdivisions(n);
+                Near((a + b) / 2, path.SamplePoint(0.5f));
+                Assert.Equal(distance, path.Length, 2);
+            }
+
+            // The target planet moves: UpdatePath re-aims at the tile.
+            path.WithSubdivisions(10);
+            hub.transform.position += new Vector3(0f, 20f, 0f);
+            Near(b, path.SamplePoint(1f));
+            path.UpdatePath();
+            Near(to.WorldPosition, path.SamplePoint(1f));
+
+            // The console's test_projectile_path builds one between two players' planets (by client id).
+            Assert.Equal(("ProjectilePathTest command executed.", true), UniTerminal.Execute("test_projectile_path 0 0"));
+            Assert.False(UniTerminal.Execute("test_projectile_path 0 7").Success); // no player 7
+            Step(3);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void TileUtilsFitScaleFaceANeighbourAndPickPointsInsideTheTile()
+        {
+            var host = BootAndHost();
+            HexTile tile = host.PlayerPlanet.HexSphere.Tiles.First(t => t.Neighbors.Count == 6);
+
+            // FitToTile: the larger horizontal extent of the object's meshes in its own space (its scale left out).
+            var obj = new GameObject("Model");
+            obj.transform.localScale = Vector3.one * 3f;
+            var part = new GameObject("Part").AddComponent<MeshFilter>();
+            part.sharedMesh = new Mesh { vertices = new[] { new Vector3(-1f, -0.5f, -2f), new Vector3(1f, 0.5f, 2f) } };
+            part.transform.SetParent(obj.transform, false);
+            part.transform.localScale = Vector3.one * 0.5f; // 1 x 0.5 x 2 in the model's space: radius 1
+            Near(Vector3.one * (tile.GetRadius() * 0.8f), TileUtils.FitToTile(tile, obj));
+            Near(Vector3.one * tile.GetRadius(), TileUtils.FitToTile(tile, obj, 1f));
+
+            for (int i = 0; i < 6; i++)
+            {
+                Vector3 dir = (tile.Neighbors[i].WorldPosition - tile.WorldPosition).normalized;
+                Quaternion look = TileUtils.GetRotationToNeighbor(tile, i);
+                Near(dir, look * Vector3.forward);
+                Assert.True(Vector3.Dot(look * Vector3.up, tile.Normal) > 0.7f, "not upright on the tile");
+                Near(dir, TileUtils.GetRotationToNeighbor(tile, i + 6) * Vector3.forward);
+                Quaternion flat = TileUtils.GetRotationToNeighbor(tile, i, flattenY: true);
+                Near(Vector3.ProjectOnPlane(dir, tile.Normal).normalized, flat * Vector3.forward);
+                Near(tile.Normal, flat * Vector3.up);
+            }
+
+            // Random points, in planet space, lie in the tile: nearer its centre than any neighbour's.
+            Vector3 centre = tile.Data.CenterPosition;
+            var points = Enumerable.Range(0, 50).Select(seed => TileUtils.GetRandomPointInTile(tile, new System.Random(seed))).ToArray();
+            foreach (Vector3 p in points)
+                foreach (HexTile n in tile.Neighbors)
+                    Assert.True(Vector3.Distance(p, centre) <= Vector3.Distance(p, n.Data.CenterPosition) + 1e-3f, $"{p} outside the tile");
+            Near(points[3], TileUtils.GetRandomPointInTile(tile, new System.Random(3)));
+            Assert.True(points.Distinct().Count() > 45);
+            Assert.True(points.Max(p => Vector3.Distance(p, centre)) > tile.GetRadius() / 2f);
+        }
+    }
+}
