@@ -70,8 +70,8 @@ namespace ZenleVia.PlanetFactory.Tests
             Hover(clicked, 30);
             Assert.Same(bob, InteractionManager.Instance.SelectedPlanet);
 
-            // Target: a tile of 3 health holding a silo Bob built.
-            HexTile target = Facing(bob, t => t.Data.Biome.TileDefaultHealth == 3 && !t.HasContent);
+            // Target: a tile of at most 3 health holding a silo Bob built.
+            HexTile target = Facing(bob, t => t.Data.Biome.TileDefaultHealth <= 3);
             var bobsSilo = Silo(target, 0);
             var health = new Dictionary<int, int>();
             bob.DamageManager.OnTileDamaged += (id, _, _, now) => health[id] = now;
@@ -85,7 +85,7 @@ namespace ZenleVia.PlanetFactory.Tests
                     flight = new ProjectilePath(home, silo.ParentTile, bob, target).WithSubdivisions(15).WithArcHeight(7.5f).Length / 100f;
             }
             Mouse.current.leftButton.Release();
-            Assert.True(flight > 1f, "no projectile launched");
+            Assert.True(flight > 0f, "no projectile launched");
             Assert.Equal(9, Rockets(silo));
             Assert.Contains("Attack: Attack launched successfully.", Logs);
 

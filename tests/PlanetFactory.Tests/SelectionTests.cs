@@ -91,7 +91,10 @@ namespace ZenleVia.PlanetFactory.Tests
             Step(90);
             Assert.InRange(Vector3.Distance(View.position, bob.transform.position), 8f, 12f);
 
-            // The selected planet, still under the mouse, is not highlighted; leaving it unhovers it.
+            // The selected planet under the mouse is not highlighted; leaving it unhovers it.
+            Mouse.current.position.SetValue(new Vector2(5, 5));
+            Step();
+            hovered = null;
             Mouse.current.position.SetValue(OnScreen(bob));
             Step(2);
             Assert.Same(bob, hovered);

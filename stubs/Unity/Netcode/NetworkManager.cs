@@ -66,11 +66,10 @@ namespace Unity.Netcode
         public bool IsClient { get; private set; }
         public bool IsHost => IsServer && IsClient;
         public bool IsListening { get; private set; }
-        public bool ShutdownInProgress { get; private set; }
+        bool ShutdownInProgress;
         public ulong LocalClientId { get; private set; }
         public string DisconnectReason { get; private set; } = "";
 
-        public event Action OnServerStarted;
         public event Action<bool> OnServerStopped;
         public event Action<ulong> OnClientConnectedCallback;
         public event Action<ulong> OnClientDisconnectCallback;
@@ -98,7 +97,6 @@ namespace Unity.Netcode
         public IReadOnlyList<ulong> ConnectedClientsIds => server != null ? server.connectedIds : connectedIds;
 
         public NetworkTime ServerTime => IsServer ? new NetworkTime(Time.time - startTime) : server != null ? server.ServerTime : default;
-        public NetworkTime LocalTime => ServerTime;
 
         public NetworkManager() { NetworkConfig.owner = this; }
 
@@ -147,8 +145,6 @@ namespace Unity.Netcode
 
             foreach (var obj in FindObjectsByType<NetworkObject>(FindObjectsSortMode.None))
                 if (!obj.IsSpawned) obj.SpawnInternal(this, ServerClientId, false, true);
-
-            OnServerStarted?.Invoke();
 
             if (host)
             {
@@ -227,22 +223,6 @@ namespace Unity.Netcode
                 }
             }
             finally { ShutdownInProgress = false; }
-        }
-
-        public void DisconnectClient(ulong clientId, string reason = null)
-        {
-            if (!IsServer)
-            {
-                Debug.LogError("[Netcode] Only the server can disconnect clients.");
-                return;
-            }
-            if (clientId == ServerClientId)
-            {
-                Debug.LogWarning("[Netcode] The host's own client cannot be disconnected; shut down instead.");
-                return;
-            }
-            if (remoteClients.TryGetValue(clientId, out var client)) client.DropConnection(reason ?? "");
-            if (connectedIds.Contains(clientId)) RemoveClient(clientId);
         }
 
         // Server side: forget the client, tell the listeners, then despawn what the client still owns.
