@@ -24,7 +24,15 @@ namespace ZenleVia.PlanetFactory.Tests
             Tap("<Keyboard>/b");
             Vector3 cam = Camera.main.transform.position;
             tile = planet.HexSphere.Tiles.Where(t => !t.HasContent && t.Data.Biome.name != "Ocean")
-                .OrderByDescending(t => Vector3.Dot(t.Normal, (cam - t.WorldPosition).normalized)).First();
+                .OrderByDescending(t => Vector3.Dot(t.Normal, (cam - t.WorldPosition).normalized)).First(PointedAt);
+        }
+
+        // True when the mouse put on the tile points at that tile (no other planet in the way).
+        bool PointedAt(HexTile t)
+        {
+            Ray ray = Camera.main.ScreenPointToRay(Camera.main.WorldToScreenPoint(Aim(t)));
+            return Physics.Raycast(ray, out RaycastHit hit, Mathf.Infinity, ~0) && hit.collider.gameObject == planet.gameObject
+                && planet.HexSphere.GetClosestTile(hit.point) == t;
         }
 
         static void Tap(string control)
@@ -35,12 +43,16 @@ namespace ZenleVia.PlanetFactory.Tests
             Step(2);
         }
 
+        // The point of the planet's collider under the tile's centre: where the tile shows as hovered.
+        static Vector3 Aim(HexTile t) =>
+            t.Planet.transform.position + t.Normal * t.Planet.GetComponent<SphereCollider>().radius * t.Planet.transform.lossyScale.x;
+
         // Keeps the mouse on the tile's centre for some frames, as a user pointing at it.
         static void Hover(HexTile target, int frames = 1)
         {
             for (int i = 0; i < frames; i++)
             {
-                Mouse.current.position.SetValue(Camera.main.WorldToScreenPoint(target.WorldPosition));
+                Mouse.current.position.SetValue(Camera.main.WorldToScreenPoint(Aim(target)));
                 Step();
             }
         }

@@ -143,7 +143,7 @@ namespace ZenleVia.PlanetFactory.Tests
             Cam.PushAction(circling);
             Step(30);
             Assert.Same(circling, Cam.CurrentAction);
-            Assert.InRange(Vector3.Distance(View.position, planet.position), 22.3f, 22.4f); // 20 out, 10 up
+            Assert.InRange(Vector3.Distance(View.position, planet.position), 22.2f, 22.5f); // 20 out, 10 up (the planet moves on within a frame)
             Step(35);
             Assert.IsType<OrbitCameraState>(Cam.CurrentAction);
 

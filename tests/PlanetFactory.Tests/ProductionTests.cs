@@ -27,8 +27,12 @@ namespace ZenleVia.PlanetFactory.Tests
             Place<ItemSink>(l.s, Back(l.s, l.c2));
             // Away from the chain, nothing pulling: a drill on coal (richness 2) and a wood cutter on trees (richness 1).
             var chain = new[] { l.d, l.c1, l.f, l.c2, l.s };
-            T Alone<T>(string item) where T : Structure =>
-                Place<T>(tiles.First(t => Yields(t, item) && Fits<T>(t, 0) && !chain.Any(c => c == t || c.Neighbors.Contains(t))), 0);
+            T Alone<T>(string item) where T : Structure
+            {
+                var spot = (from t in tiles where Yields(t, item) && !chain.Contains(t) from rot in Rots(t)
+                    where !chain.Contains(t.Neighbors[rot]) && Fits<T>(t, rot) select (t, rot)).First();
+                return Place<T>(spot.t, spot.rot);
+            }
             var coalDrill = Alone<Drill>("coal");
             var cutter = Alone<WoodCutter>("wood");
 
