@@ -14,8 +14,6 @@ namespace UnityEngine
         public static float DeltaTime { get; set; } = 1f / 60f;
         // Raised each frame after Start and before Update (input devices process here).
         public static event Action BeforeUpdate;
-        // Raised at the very end of each frame.
-        public static event Action AfterFrame;
         // Raised by Reset before the scene is cleared, so other stand-ins drop their static state.
         public static event Action OnReset;
 
@@ -70,7 +68,6 @@ namespace UnityEngine
                 foreach (var c in Sorted()) if (Ticks(c)) Call(c, "OnGUI");
                 RunDestroys();
                 SceneManagement.SceneManager.ProcessPendingLoad();
-                Guard(AfterFrame);
             }
             finally { inFrame = false; }
         }

@@ -10,7 +10,6 @@ namespace UnityEngine
 
         [field: SerializeField] public float fieldOfView { get; set; } = 60f;
         [field: SerializeField] public float nearClipPlane { get; set; } = 0.3f;
-        [field: SerializeField] public float farClipPlane { get; set; } = 1000f;
 
         public Camera() { all.Add(this); }
 

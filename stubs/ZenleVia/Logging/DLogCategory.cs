@@ -1,4 +1,4 @@
-// Stand-in for ZenleVia.Logging.DLogCategory (maker's logging library): a named log category with a text colour.
+// Stand-in for ZenleVia.Logging.DLogCategory (maker's logging library): a named log category (the colour is for the editor console; nothing here draws it).
 using UnityEngine;
 
 namespace ZenleVia.Logging
@@ -6,12 +6,10 @@ namespace ZenleVia.Logging
     public class DLogCategory
     {
         public string Name { get; }
-        public Color TextColor { get; }
 
         public DLogCategory(string name, Color textColor)
         {
             Name = name;
-            TextColor = textColor;
         }
     }
 }

@@ -88,7 +88,6 @@ namespace UnityEngine.InputSystem
 
         public bool isPressed { get; private set; }
         public bool wasPressedThisFrame { get; private set; }
-        public bool wasReleasedThisFrame { get; private set; }
 
         // Device stand-in: press/release this button (queued until the next input update).
         public void Press() => InputSystem.Queue(() => Set(true));
@@ -99,10 +98,10 @@ namespace UnityEngine.InputSystem
             if (down == isPressed) return;
             isPressed = down;
             value = new Vector2(down ? 1f : 0f, 0f);
-            if (down) wasPressedThisFrame = true; else wasReleasedThisFrame = true;
+            if (down) wasPressedThisFrame = true;
         }
 
-        internal override void BeginFrame() { wasPressedThisFrame = false; wasReleasedThisFrame = false; }
+        internal override void BeginFrame() { wasPressedThisFrame = false; }
         internal override void ResetState() { base.ResetState(); isPressed = false; BeginFrame(); }
     }
 

@@ -27,7 +27,6 @@ namespace UnityEngine.InputSystem
 
         // Runtime state (not serialized).
         InputValue value;             // value last seen by the state machine
-        InputValue? simulated;        // value given through SimulatePress/SimulateValue
         bool blockedUntilRelease;     // a button held when the action was enabled does not trigger
         float startTime;
         bool parsed, hold;
@@ -60,18 +59,10 @@ namespace UnityEngine.InputSystem
 
         public bool IsPressed() => enabled && Current().Magnitude >= InputSystem.ButtonPressPoint;
 
-        // Device stand-in: drive this action directly, as if a control bound to it were pressed, released or moved
-        // (queued like device input; takes effect in the next frame's input update).
-        public void SimulatePress() => InputSystem.Queue(() => simulated = new InputValue(new Vector2(1f, 0f), false));
-        public void SimulateRelease() => InputSystem.Queue(() => simulated = null);
-        public void SimulateValue(float v) => InputSystem.Queue(() => simulated = new InputValue(new Vector2(v, 0f), false));
-        public void SimulateValue(Vector2 v) => InputSystem.Queue(() => simulated = new InputValue(v, true));
-
         internal void ResetSilently()
         {
             enabled = false;
             phase = InputActionPhase.Disabled;
-            simulated = null;
             value = default;
         }
 
@@ -97,11 +88,11 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        // The most actuated of the bound controls (and the simulated value).
+        // The most actuated of the bound controls.
         InputValue Current()
         {
             Parse();
-            InputValue best = simulated ?? default;
+            InputValue best = default;
             foreach (var b in bindings ?? (IEnumerable<InputBinding>)Array.Empty<InputBinding>())
             {
                 var v = b.Read();
@@ -151,14 +142,7 @@ namespace UnityEngine.InputSystem
             {
                 case InputActionType.Button:
                     if (phase == InputActionPhase.Waiting && actuated && !blockedUntilRelease)
-                    {
-                        value = now;
-                        phase = InputActionPhase.Started;
-                        Raise(started, InputActionPhase.Started, now);
-                        if (!enabled || phase != InputActionPhase.Started) return;
-                        phase = InputActionPhase.Performed;
-                        Raise(performed, InputActionPhase.Performed, now);
-                    }
+                        StartAndPerform(now);
                     else if (phase == InputActionPhase.Performed && !actuated)
                     {
                         value = now;
@@ -170,14 +154,7 @@ namespace UnityEngine.InputSystem
                     if (now.Magnitude > 0f)
                     {
                         if (phase == InputActionPhase.Waiting)
-                        {
-                            value = now;
-                            phase = InputActionPhase.Started;
-                            Raise(started, InputActionPhase.Started, now);
-                            if (!enabled || phase != InputActionPhase.Started) return;
-                            phase = InputActionPhase.Performed;
-                            Raise(performed, InputActionPhase.Performed, now);
-                        }
+                            StartAndPerform(now);
                         else if (phase == InputActionPhase.Performed && !now.Equals(value))
                         {
                             value = now;
@@ -200,6 +177,17 @@ namespace UnityEngine.InputSystem
                     }
                     break;
             }
+        }
+
+        // Started then Performed in one step, unless a Started listener disabled or reset the action.
+        void StartAndPerform(InputValue now)
+        {
+            value = now;
+            phase = InputActionPhase.Started;
+            Raise(started, InputActionPhase.Started, now);
+            if (!enabled || phase != InputActionPhase.Started) return;
+            phase = InputActionPhase.Performed;
+            Raise(performed, InputActionPhase.Performed, now);
         }
 
         // Listeners that throw are logged and the rest still run, as in Unity.

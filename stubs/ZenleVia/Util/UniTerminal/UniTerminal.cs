@@ -13,7 +13,7 @@ namespace ZenleVia.Util.UniTerminal
     /// <summary>
     /// The console. Host API: Execute(line) returns (Message, Success) or Execute(line, callback) forwards each
     /// response; GetSuggestions(partialLine) completes the command name or the current argument;
-    /// SetOpen(bool)/Toggle() open and close the console and raise OnConsoleToggled.
+    /// SetOpen(bool) opens and closes the console and raise OnConsoleToggled.
     /// </summary>
     public static class UniTerminal
     {
@@ -41,7 +41,6 @@ namespace ZenleVia.Util.UniTerminal
             OnConsoleToggled?.Invoke(open);
         }
 
-        public static void Toggle() => SetOpen(!IsOpen);
 
         /// <summary>Runs a line; every response is joined into Message, Success is false if any response failed.</summary>
         public static (string Message, bool Success) Execute(string line)
