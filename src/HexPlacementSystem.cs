@@ -129,6 +129,7 @@ namespace ZenleVia.PlanetFactory
                 return;
             }
 
+            if (tile != hoveredTile && tile.Neighbors?.Count > 0) _currentRotationIndex = (_currentRotationIndex % tile.Neighbors.Count + tile.Neighbors.Count) % tile.Neighbors.Count;
             // The placement context is only rebuilt when the tile or rotation changes, not every
             // frame. Changing the selected prefab alone does not rebuild it until one of these
             // changes.

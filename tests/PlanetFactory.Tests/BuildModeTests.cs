@@ -102,6 +102,18 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.Same(tile.Neighbors[1], TileAt(Named("OutputDebugSphere_0")[0]));
             Assert.Same(tile.Neighbors[(1 + n / 2) % n], TileAt(Named("InputDebugSphere_0")[0]));
 
+            // Seven more turns with the mouse off the planet: back on the tile, the ghost, the marker and the
+            // landed structure all face neighbour 8 mod n.
+            Mouse.current.position.SetValue(Vector2.zero);
+            Step();
+            Assert.Null(Ghost());
+            for (int i = 0; i < 7; i++) Tap("<Keyboard>/r");
+            int r = 8 % n;
+            Hover(tile);
+            Vector3 facing = Vector3.ProjectOnPlane(tile.Neighbors[r].WorldPosition - tile.WorldPosition, tile.Normal).normalized;
+            Assert.True(Vector3.Dot(Ghost().transform.root.forward, facing) > 0.99f);
+            Assert.Same(tile.Neighbors[r], TileAt(Named("OutputDebugSphere_0")[0]));
+
             Hold(Mouse.current.leftButton, 30);
             Assert.Single(tile.Contents.OfType<PendingStructureProxy>());
             Assert.Equal("Hologram (Instance)", Assert.Single(Named("Ghost(Clone)")).GetComponent<Renderer>().sharedMaterial.name);
@@ -122,10 +134,10 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.Same(planet.transform, factory.transform.parent);
             Assert.Equal(tile.LocalPosition, factory.transform.localPosition);
             Assert.Equal(Vector3.one * tile.GetRadius(), factory.transform.localScale);
-            Vector3 facing = Vector3.ProjectOnPlane(tile.Neighbors[1].WorldPosition - tile.WorldPosition, tile.Normal).normalized;
+            facing = Vector3.ProjectOnPlane(tile.Neighbors[r].WorldPosition - tile.WorldPosition, tile.Normal).normalized;
             Assert.True(Vector3.Dot(factory.transform.forward, facing) > 0.99f);
-            Assert.Same(tile.Neighbors[1], Assert.Single(factory.OutputTiles));
-            Assert.Same(tile.Neighbors[(1 + n / 2) % n], Assert.Single(factory.InputTiles));
+            Assert.Same(tile.Neighbors[r], Assert.Single(factory.OutputTiles));
+            Assert.Same(tile.Neighbors[(r + n / 2) % n], Assert.Single(factory.InputTiles));
             Assert.Contains(factory, planet.ContentManager.AllContents);
 
             Tap("<Keyboard>/escape");
