@@ -39,9 +39,11 @@ namespace ZenleVia.PlanetFactory.Example
                 Frame();
             }
 
-            // Quitting disables the scene's behaviours; the shutdown handler then stops the network.
-            UnityEngine.Object.FindFirstObjectByType<NetworkShutdownHandler>().enabled = false;
-            Frame();
+            // Quitting disables the scene's behaviours (the shutdown handler stops the network) and destroys the
+            // objects; no frame runs after.
+            var roots = UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Where(t => t.parent == null).ToArray();
+            foreach (var root in roots) if (root) root.gameObject.SetActive(false);
+            foreach (var root in roots) if (root) UnityEngine.Object.DestroyImmediate(root.gameObject);
             return 0;
         }
 
