@@ -50,6 +50,9 @@ namespace ZenleVia.PlanetFactory.Tests
                 Assert.Equal(t.Data.ID.ToString(), label.text);
                 Assert.True((label.transform.localPosition - t.LocalPosition).sqrMagnitude < 1e-6f);
             }
+            // The height noise shows within each land biome.
+            Assert.Empty(tiles.Where(t => t.Data.Biome.name != "Ocean").GroupBy(t => t.Data.Biome.name)
+                .Where(g => g.Select(t => t.Data.Height).Distinct().Count() < 2).Select(g => g.Key));
 
             // Chunk meshes hold every tile's top at its height, one submesh and material per biome.
             var chunks = planet.GetComponentsInChildren<HexSphereChunk>();
