@@ -20,12 +20,11 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.False(success);
             Assert.Contains("THIS COMMAND IS INVALID", message);
 
-            foreach (string line in new[] { "no_such_command", "SetPlanetRotationSpeed 0", "SetPlanetRotationSpeed zero 1" })
-            {
-                (message, success) = UniTerminal.Execute(line);
-                Assert.False(success, line);
-                Assert.NotEmpty(message);
-            }
+            const string usage = " Usage: SetPlanetRotationSpeed <playerID> <speed>";
+            Assert.Equal(("Unknown command 'no_such_command'.", false), UniTerminal.Execute("no_such_command"));
+            Assert.Equal(("Missing argument 'speed'." + usage, false), UniTerminal.Execute("SetPlanetRotationSpeed 0"));
+            Assert.Equal(("Argument 'playerID': 'zero' is not a valid UInt64." + usage, false), UniTerminal.Execute("SetPlanetRotationSpeed zero 1"));
+            Assert.Equal(("Too many arguments." + usage, false), UniTerminal.Execute("SetPlanetRotationSpeed 0 1 2"));
         }
 
         [Fact]

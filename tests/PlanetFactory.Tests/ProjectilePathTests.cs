@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
@@ -45,8 +46,24 @@ namespace ZenleVia.PlanetFactory.Tests
             path.UpdatePath();
             Near(to.WorldPosition, path.SamplePoint(1f));
 
-            // The console's test_projectile_path builds one between two players' planets (by client id).
+            // The console's test_projectile_path builds one between two players' planets (by client id): the test
+            // component's subdivisions + 1 points from tile to tile.
+            var test = home.GetComponent<ProjectilePathTest>();
+            static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+            Step();
+            object started = Field(test, "projectilePath");
+            Assert.NotNull(started);
             Assert.Equal(("ProjectilePathTest command executed.", true), UniTerminal.Execute("test_projectile_path 0 0"));
+            Step();
+            object built = Field(test, "projectilePath");
+            Assert.NotSame(started, built);
+            var points = (Vector3[])Field(built, "pathPoints");
+            Assert.Equal((int)Field(test, "subdivisions") + 1, points.Length);
+            HexTile start = (HexTile)Field(built, "fromTile"), end = (HexTile)Field(built, "toTile");
+            Assert.Same(home, start.Planet);
+            Assert.Same(home, end.Planet);
+            Near(start.WorldPosition, points[0]);
+            Near(end.WorldPosition, points[^1]);
             Assert.False(UniTerminal.Execute("test_projectile_path 0 7").Success); // no player 7
             Step(3);
             Assert.Empty(Errors);

@@ -82,6 +82,9 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.Equal("Bob", Text("Name"));
             int tiles = bob.HexSphere.Tiles.Count();
             Assert.StartsWith($"Tiles: {tiles} / {tiles}", Text("Info"));
+            bob.DamageManager.DestroyTile(0);
+            Step();
+            Assert.StartsWith($"Tiles: {tiles - 1} / {tiles}", Text("Info"));
 
             Click(OnScreen(bob));
             Assert.Same(bob, Interaction.SelectedPlanet);
