@@ -129,7 +129,10 @@ namespace ZenleVia.PlanetFactory
                 return;
             }
 
+            // A newly hovered tile wraps the stored rotation to its neighbor count, so the ghost, the
+            // placement context and the delivery request all use the same neighbor.
             if (tile != hoveredTile && tile.Neighbors?.Count > 0) _currentRotationIndex = (_currentRotationIndex % tile.Neighbors.Count + tile.Neighbors.Count) % tile.Neighbors.Count;
+
             // The placement context is only rebuilt when the tile or rotation changes, not every
             // frame. Changing the selected prefab alone does not rebuild it until one of these
             // changes.
@@ -163,8 +166,8 @@ namespace ZenleVia.PlanetFactory
 
             if (hoveredTile.Neighbors != null && hoveredTile.Neighbors.Count > 0)
             {
-                // The modulo again because the stored index may have been set before this tile,
-                // which can have a different neighbor count, was hovered.
+                // The stored index is wrapped to this tile's neighbor count when the tile becomes
+                // hovered, so the modulo leaves it as it is.
                 int index = CurrentRotationIndex % hoveredTile.Neighbors.Count;
                 var neighbor = hoveredTile.Neighbors[index];
 
