@@ -169,7 +169,7 @@ namespace ZenleVia.PlanetFactory
 
             // The server validates and resolves the attack; the client only sends the tile ID.
             AttackResult result = WeaponManager.Instance.RequestAttack(senderClientId, currentWeapon.ItemID,
-                targetPlanet, tileId, out _);
+                targetPlanet, tileId);
             Debug.Log($"Attack result: {result}");
             AttackResultClientRpc(result);
         }

@@ -39,8 +39,7 @@ namespace ZenleVia.PlanetFactory
 			// Capture offset from target if one exists
 			if (mgr.TargetTransform != null)
 			{
-				// Without a target the offset is a world position, and OnLateUpdate never applies
-				// it.
+				// Without a target the offset is a world position, which OnLateUpdate applies as is.
 				relativeOffset = mgr.transform.position - mgr.TargetTransform.position;
 			}
 			else
@@ -77,6 +76,10 @@ namespace ZenleVia.PlanetFactory
 			if (mgr.TargetTransform != null)
 			{
 				mgr.transform.position = mgr.TargetTransform.position + relativeOffset;
+			}
+			else
+			{
+				mgr.transform.position = relativeOffset;
 			}
 		}
 
@@ -134,7 +137,7 @@ namespace ZenleVia.PlanetFactory
 			Vector3 verticalMove = moveSpeed * Time.deltaTime * vertical * Vector3.up;
 			
 			// Movement changes the offset rather than position, so the camera keeps following a
-			// moving target in OnLateUpdate.
+			// moving target in OnLateUpdate, or moves to it as a world position without a target.
 			relativeOffset += horizontal + verticalMove;
 		}
 	}

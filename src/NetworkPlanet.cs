@@ -85,6 +85,8 @@ namespace ZenleVia.PlanetFactory {
                 if (seed.Value != 0) {
                     GenerateWithSeed(seed.Value);
                 }
+                // A client may spawn this planet after the player manager, so the lookup is rebuilt.
+                PlayerManager.Instance.BuildPlayerLookup();
             }
         }
         

@@ -15,6 +15,9 @@ namespace ZenleVia.PlanetFactory {
         public override void OnNetworkSpawn() {
             base.OnNetworkSpawn();
 
+            // A client may spawn this player after its manager, so the lookup is rebuilt here too.
+            if (!IsServer) PlayerManager.Instance.BuildPlayerLookup();
+
             // A player spawned before the lookup has its entry waits for the next rebuild instead.
             if (PlayerManager.Instance.PlayerLookup.ContainsKey(OwnerClientId)) {
                 InitializePlayer();
@@ -25,12 +28,16 @@ namespace ZenleVia.PlanetFactory {
         }
 
         private void InitializePlayerWhenReady() {
-            // On a non-owning client this never initializes and stays subscribed to the rebuild
-            // event.
-            if (IsServer || (IsOwner && PlayerManager.Instance.PlayerLookup.ContainsKey(OwnerClientId))) {
+            // Waits, on every peer, until a rebuild holds this player's entry.
+            if (PlayerManager.Instance.PlayerLookup.ContainsKey(OwnerClientId)) {
                 InitializePlayer();
                 PlayerManager.Instance.OnPlayerLookupRebuilt -= InitializePlayerWhenReady;
             }
+        }
+
+        public override void OnNetworkDespawn() {
+            base.OnNetworkDespawn();
+            PlayerManager.Instance.OnPlayerLookupRebuilt -= InitializePlayerWhenReady;
         }
 
         private void InitializePlayer() {

@@ -98,6 +98,8 @@ namespace ZenleVia.PlanetFactory
             InputManager.Instance.UnregisterActionCallback("HoldRoll", OnSetRoll, InputActionPhase.Canceled);
             InputManager.Instance.UnregisterActionCallback("MouseRoll", OnMouseRoll, InputActionPhase.Performed);
             InputManager.Instance.UnregisterActionCallback("Zoom", OnZoom, InputActionPhase.Performed);
+            // The release of HoldRoll is no longer heard, so rolling stops here.
+            isRolling = false;
 
             // currentDistance is saved rather than targetDistance, so a zoom still smoothing when
             // interrupted resumes from where it visibly was.

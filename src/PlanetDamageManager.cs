@@ -54,10 +54,9 @@ namespace ZenleVia.PlanetFactory
 
         public void GenerateComponent(System.Random rng, bool isServer)
         {
-            if (isServer)
-            {
-                Setup();
-            }
+            // Clients run Setup too: it fills the list only on the server, and every peer copies
+            // the destroyed flags, counts the remaining tiles and hooks the change event.
+            Setup();
         }
 
         private void Setup()

@@ -51,20 +51,31 @@ namespace ZenleVia.PlanetFactory
             {
                 // Send data to clients so they can replicate
                 if (isInitialized)
-                    InitOrbitClientRpc(orbitDistance, orbitSpeed, startAngle);
+                    InitOrbitClientRpc(orbitDistance, orbitSpeed, startAngle, serverStartTime);
+            }
+            else
+            {
+                // A client that connects after the spawn missed that RPC, so it asks for it again.
+                RequestOrbitServerRpc();
             }
         }
 
+        [Rpc(SendTo.Server)]
+        private void RequestOrbitServerRpc()
+        {
+            if (isInitialized)
+                InitOrbitClientRpc(orbitDistance, orbitSpeed, startAngle, serverStartTime);
+        }
+
         [Rpc(SendTo.Everyone)]
-        private void InitOrbitClientRpc(float orbitDistance, float orbitSpeed, float startAngle)
+        private void InitOrbitClientRpc(float orbitDistance, float orbitSpeed, float startAngle, float serverStartTime)
         {
             this.orbitDistance = orbitDistance;
             this.orbitSpeed = orbitSpeed;
             this.startAngle = startAngle;
 
-            // Each receiver takes its own current server time as the start, so clients begin
-            // slightly later in the orbit than the server.
-            this.serverStartTime = NetworkManager.Singleton.ServerTime.TimeAsFloat;
+            // Every receiver takes the server's start time, so all peers sample the same orbit.
+            this.serverStartTime = serverStartTime;
             this.isInitialized = true;
         }
 
@@ -98,8 +109,8 @@ namespace ZenleVia.PlanetFactory
         private void SetPlanetRotationSpeedServerRpc(ulong playerID, float speed, RpcParams rpcParams = default)
         {
             ulong clientID = rpcParams.Receive.SenderClientId;
-            // Allows the planet object's owner or an admin; every other sender is logged and
-            // ignored.
+            // Allows the owner of the named player's planet or an admin; every other sender is
+            // logged and ignored.
             if (clientID != playerID && !PlayerManager.Instance.AdminManager.IsAdmin(clientID))
             {
                 DLogger.LogWarning($"Client {clientID} attempted to set rotation speed without permission.");

@@ -86,7 +86,7 @@ namespace ZenleVia.PlanetFactory
 		/// Clears and refills the whole cache, so a player whose objects were missing on the last
 		/// rebuild appears once both references resolve.
 		/// </summary>
-		private void BuildPlayerLookup()
+		internal void BuildPlayerLookup()
 		{
 			playerLookup.Clear();
 

@@ -39,6 +39,9 @@ namespace ZenleVia.PlanetFactory
 			ClearChildren();
 			buttonMap.Clear();
 			defaultButtons.Clear();
+			// The mode buttons are children too; they are made again on the mode's next entry.
+			buildModeButtons.Clear();
+			attackModeButtons.Clear();
 
 			try
 			{
@@ -48,8 +51,8 @@ namespace ZenleVia.PlanetFactory
 
 					if (!string.IsNullOrEmpty(binding.inputActionName))
 					{
-						// The callback is registered again on each rebuild, so repeated
-						// local-player-ready events may add duplicate registrations.
+						// OnDisable removes the callback, so a rebuild after enabling again adds it
+						// once.
 						InputManager.Instance.RegisterActionCallback(binding.inputActionName, OnToolbarKeyPressed, InputActionPhase.Performed);
 						inputAction = InputManager.Instance.GetAction(binding.inputActionName);
 					}
@@ -131,7 +134,7 @@ namespace ZenleVia.PlanetFactory
 			PlayerManager.Instance.OnLocalPlayerReady += OnLocalPlayerReady;
 		}
 
-		private void OnDestroy()
+		private void OnDisable()
 		{
 			NetworkPlayer localPlayer = PlayerManager.Instance != null ? PlayerManager.Instance.GetLocalPlayer() : null;
 			ActionStack stack = localPlayer != null ? localPlayer.ActionStack : null;
@@ -141,6 +144,15 @@ namespace ZenleVia.PlanetFactory
 
 			if(PlayerManager.Instance != null)
 				PlayerManager.Instance.OnLocalPlayerReady -= OnLocalPlayerReady;
+
+			// OnEnable's ready handler registers these again.
+			if (InputManager.Instance != null)
+			{
+				InputManager.Instance.UnregisterActionCallback("Cancel", OnCancelPressed, InputActionPhase.Canceled);
+				foreach (DefaultToolbarBinding binding in defaultToolbarBindings)
+					if (!string.IsNullOrEmpty(binding.inputActionName))
+						InputManager.Instance.UnregisterActionCallback(binding.inputActionName, OnToolbarKeyPressed, InputActionPhase.Performed);
+			}
 		}
 
 		private void OnLocalPlayerReady(NetworkPlayer player)

@@ -130,12 +130,8 @@ namespace ZenleVia.PlanetFactory
         /// later through attackUpdate. With bypassValidation set, the own-planet check, silo lookup
         /// and rocket check are skipped, and tile 0 of the sender's planet is used as the source.
         /// </summary>
-        public AttackResult RequestAttack(ulong senderPlayerId, ItemID weaponId, NetworkPlanet targetPlanet, int targetTileId, out System.Action<AttackResult> attackUpdate)
+        public AttackResult RequestAttack(ulong senderPlayerId, ItemID weaponId, NetworkPlanet targetPlanet, int targetTileId, System.Action<AttackResult> attackUpdate = null)
         {
-            // attackUpdate is set to null here and never assigned afterwards, so callers receive
-            // null.
-            attackUpdate = null;
-
             if (!IsServer && !IsOwner)
             {
                 return AttackResult.InvalidWeapon;
@@ -517,8 +513,14 @@ namespace ZenleVia.PlanetFactory
                 return;
             }
 
-            // First throws if no player's username matches, ignoring case.
-            var targetPlayerId = PlayerManager.Instance.GetAllPlayerInfo().First(p => p.Username.ToString().Equals(targetPlayerName, System.StringComparison.OrdinalIgnoreCase)).ClientId;
+            // Usernames match ignoring case.
+            var targetPlayer = PlayerManager.Instance.GetPlayerInfoByName(targetPlayerName);
+            if (targetPlayer == null)
+            {
+                response.Invoke($"Target player '{targetPlayerName}' not found.", false);
+                return;
+            }
+            var targetPlayerId = targetPlayer.Value.ClientId;
 
             var targetPlanet = PlayerManager.Instance.GetPlayerPlanet(targetPlayerId);
             if (targetPlanet == null)
@@ -527,10 +529,18 @@ namespace ZenleVia.PlanetFactory
                 return;
             }
 
+            // The toggle's own setting is put back afterwards, also when the request throws.
+            bool toggledBypass = bypassValidation;
             bypassValidation = true;
-            var result = RequestAttack(NetworkManager.Singleton.LocalClientId, weapon.ItemID, targetPlanet, targetTileId, out var attackUpdate);
-            response.Invoke(result.Message, result.IsSuccess);
-            bypassValidation = false;
+            try
+            {
+                var result = RequestAttack(NetworkManager.Singleton.LocalClientId, weapon.ItemID, targetPlanet, targetTileId);
+                response.Invoke(result.Message, result.IsSuccess);
+            }
+            finally
+            {
+                bypassValidation = toggledBypass;
+            }
         }
 
         private bool bypassValidation = false;

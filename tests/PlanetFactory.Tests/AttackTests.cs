@@ -130,7 +130,7 @@ namespace ZenleVia.PlanetFactory.Tests
             Step();
             ulong bob = bobClient.LocalClientId;
             NetworkPlanet bobs = Players.GetPlayerPlanet(bob), carols = Players.GetPlayerPlanet(carolClient.LocalClientId);
-            AttackResult Fire(ushort weapon, NetworkPlanet target, int tile = 0) => WeaponManager.Instance.RequestAttack(bob, weapon, target, tile, out _);
+            AttackResult Fire(ushort weapon, NetworkPlanet target, int tile = 0) => WeaponManager.Instance.RequestAttack(bob, weapon, target, tile);
 
             Assert.Equal(AttackResult.InvalidWeapon, Fire(1, carols)); // iron ore
             Assert.Equal(AttackResult.InvalidWeapon, Fire(999, carols)); // unknown
@@ -150,8 +150,10 @@ namespace ZenleVia.PlanetFactory.Tests
             // weaponmanager_toggle_bypass_validation: own planet, no rockets, tile 0 as the source.
             Assert.Equal(("Bypass validation is now enabled.", true), UniTerminal.Execute("weaponmanager_toggle_bypass_validation"));
             HexTile soft = bobs.HexSphere.Tiles.First(t => t.Data.Biome.TileDefaultHealth == 3);
-            Assert.Equal(AttackResult.Success, Fire(Rocket, bobs, soft.Data.ID));
+            AttackResult outcome = AttackResult.Unknown;
+            Assert.Equal(AttackResult.Success, WeaponManager.Instance.RequestAttack(bob, Rocket, bobs, soft.Data.ID, r => outcome = r));
             Assert.True(GameHost.StepUntil(() => soft.IsDestroyed), "the attack never hit");
+            Assert.Equal(AttackResult.Hit, outcome); // the caller's callback hears the hit
             Assert.Equal(("Bypass validation is now disabled.", true), UniTerminal.Execute("weaponmanager_toggle_bypass_validation"));
             Assert.Equal(AttackResult.CannotAttackOwnPlanet, Fire(Rocket, bobs));
             Assert.Empty(Errors);
@@ -182,7 +184,7 @@ namespace ZenleVia.PlanetFactory.Tests
 
             Assert.Equal(("Weapon 'iron_ore' not found.", false), UniTerminal.Execute($"test_attack iron_ore Bob {target.Data.ID}"));
             Assert.Equal(("Attack launched successfully.", true), UniTerminal.Execute($"test_attack blaster bob {target.Data.ID}"));
-            Assert.Equal(AttackResult.NoRockets, WeaponManager.Instance.RequestAttack(host.OwnerClientId, Rocket, bob, 0, out _)); // bypass over
+            Assert.Equal(AttackResult.NoRockets, WeaponManager.Instance.RequestAttack(host.OwnerClientId, Rocket, bob, 0)); // bypass over
             Assert.True(GameHost.StepUntil(() => target.IsDestroyed), "the attack never hit");
 
             int destroyed = 0;

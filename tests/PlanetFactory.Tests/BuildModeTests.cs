@@ -149,6 +149,30 @@ namespace ZenleVia.PlanetFactory.Tests
         }
 
         [Fact]
+        public void ToolbarEnabledAgainRebuildsItsButtonsOnceAndOnceDestroyedLeavesTheKeys()
+        {
+            player = BootAndHost();
+            Tap("<Keyboard>/b");
+            Tap("<Keyboard>/escape");
+            var toolbar = Named("Toolbar")[0].GetComponent<ToolbarUI>();
+            toolbar.enabled = false;
+            Step();
+            toolbar.enabled = true;
+            Step(5);
+
+            Tap("<Keyboard>/b");
+            Assert.IsType<BuildMode>(player.ActionStack.CurrentAction);
+            Assert.Equal(13, ToolbarButtons().Length);
+            Tap("<Keyboard>/escape");
+
+            UnityEngine.Object.Destroy(toolbar.gameObject);
+            Step();
+            Tap("<Keyboard>/b");
+            Assert.IsType<DefaultMode>(player.ActionStack.CurrentAction);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void HoldingSecondaryRemovesTheStructureOrCancelsItsDelivery()
         {
             EnterBuildMode();

@@ -132,6 +132,14 @@ namespace ZenleVia.PlanetFactory.Tests
             Step(90);
             var back = OrbitView();
             Assert.InRange(Vector3.Distance(orbit.offset, back.offset), 0f, 0.2f);
+
+            // Without a target the free camera moves in world space.
+            Cam.SetTarget(null, false);
+            Hold("<Keyboard>/c", 1);
+            forward = View.forward;
+            before = View.position;
+            Hold("<Keyboard>/w", 30);
+            Assert.InRange(Vector3.Dot(View.position - before, forward), 4.9f, 5.1f);
             Assert.Empty(Errors);
         }
 
