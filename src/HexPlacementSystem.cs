@@ -133,10 +133,9 @@ namespace ZenleVia.PlanetFactory
             // placement context and the delivery request all use the same neighbor.
             if (tile != hoveredTile && tile.Neighbors?.Count > 0) _currentRotationIndex = (_currentRotationIndex % tile.Neighbors.Count + tile.Neighbors.Count) % tile.Neighbors.Count;
 
-            // The placement context is only rebuilt when the tile or rotation changes, not every
-            // frame. Changing the selected prefab alone does not rebuild it until one of these
-            // changes.
-            if (tile != hoveredTile || CurrentRotationIndex != lastRotationIndex)
+            // The placement context is only rebuilt when the tile, the rotation or the selected
+            // prefab changes, not every frame.
+            if (tile != hoveredTile || CurrentRotationIndex != lastRotationIndex || !ReferenceEquals(hoveredContext?.Content, selectedStructurePrefab))
             {
                 hoveredContext = tile != null && selectedStructurePrefab != null
                     ? selectedStructurePrefab.MakePlacementContext(tile, CurrentRotationIndex)

@@ -328,6 +328,7 @@ namespace ZenleVia.PlanetFactory
                 {
                     // Found enough in this one stack
                     itemStack.quantity -= amountRemaining;
+                    if (itemStack.quantity == 0) itemStack.itemID = ItemID.None; // Clear item if stack is empty
                     inputBuffers[i] = itemStack;
                     return true;
                 }
@@ -356,6 +357,7 @@ namespace ZenleVia.PlanetFactory
             if (itemStack.quantity >= amount)
             {
                 itemStack.quantity -= amount;
+                if (itemStack.quantity == 0) itemStack.itemID = ItemID.None; // Clear item if stack is empty
                 inputBuffers[inputIndex] = itemStack;
                 return true;
             }

@@ -38,8 +38,8 @@ namespace ZenleVia.PlanetFactory
 
             // Content sitting on a tile whose contents satisfy this rule's requirements does not
             // block the tile. This lets a collector share a tile with the resource feature it
-            // needs.
-            bool isParentTileBlocker = other.ParentTile != null && HasRequiredContent(other.ParentTile);
+            // needs; rules that require nothing get no such exception.
+            bool isParentTileBlocker = other.ParentTile != null && requiredContents?.Length > 0 && HasRequiredContent(other.ParentTile);
 
             if (!isParentTileBlocker && blocksTile && other.PlacementRules.blocksTile) return false;
 

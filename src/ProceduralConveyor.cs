@@ -304,6 +304,7 @@ namespace ZenleVia.PlanetFactory
                 }
             }
 
+            if (meshFilter.sharedMesh != null) Destroy(meshFilter.sharedMesh); // the previous build's mesh
             meshFilter.mesh = new Mesh { vertices = verts.ToArray(), triangles = tris.ToArray(), uv = uvs.ToArray() };
             meshFilter.mesh.RecalculateNormals();
         }

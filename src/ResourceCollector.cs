@@ -37,7 +37,7 @@ namespace ZenleVia.PlanetFactory
             {
                 inputItems = new ItemStack[] { },
                 outputItem = new ItemStack(resource.Resource.ItemID, 1),
-                baseProductionTime = 1f * resource.Richness
+                baseProductionTime = 1f / resource.Richness
             };
 
             tmpRecipe = recipe;

@@ -17,13 +17,12 @@ namespace ZenleVia.PlanetFactory
         public bool IsDamageable;
         public readonly bool Equals(TileStatusInfo other)
         {
-            // IsDamageable is not compared, so a change to that field alone does not count as a
-            // change in the list.
             return TileId == other.TileId &&
                    CurrentHealth == other.CurrentHealth &&
                    PreviousHealth == other.PreviousHealth &&
                    DefaultHealth == other.DefaultHealth &&
-                   IsDestroyed == other.IsDestroyed;
+                   IsDestroyed == other.IsDestroyed &&
+                   IsDamageable == other.IsDamageable;
         }
         /// <summary>
         /// Both sides must read and write the fields in this same order.

@@ -42,8 +42,8 @@ namespace ZenleVia.PlanetFactory.Databases
         /// </summary>
         public static Task Load(string addressableKey)
         {
-            if (_instance != null) return Task.FromResult(_instance);
             if (loadingTask != null) return loadingTask;
+            if (_instance != null) return Task.FromResult(_instance);
 
             loadingTask = LoadInternal(addressableKey);
             return loadingTask;
@@ -66,11 +66,11 @@ namespace ZenleVia.PlanetFactory.Databases
             handle = Addressables.LoadAssetAsync<TDatabase>(addressableKey);
             TDatabase loadedInstance = await handle.Task;
 
-            // Cleared before the checks, so a failed load can be retried.
-            loadingTask = null;
-
+            // loadingTask is cleared only once the load has ended, so a Load call during Initialize
+            // shares this task and a failed load can be retried.
             if (loadedInstance == null)
             {
+                loadingTask = null;
                 DLogger.LogDevError($"{typeof(TDatabase).Name} could not be loaded. Check the address: {addressableKey}");
                 Addressables.Release(handle);
                 return null;
@@ -83,9 +83,11 @@ namespace ZenleVia.PlanetFactory.Databases
                 // the lookup is filled.
                 _instance = loadedInstance;
                 await loadedInstance.Initialize();
+                loadingTask = null;
                 return _instance;
             }
 
+            loadingTask = null;
             Addressables.Release(handle);
             return null;
         }

@@ -126,8 +126,8 @@ namespace ZenleVia.PlanetFactory.Databases
             }
             lookup[itemData.ItemID] = itemData;
             // Keeps the name maps in step with lookup; a name already held by another ID is taken
-            // over by this one.
-            stringToId[itemData.InternalItemName] = itemData.ItemID;
+            // over by this one. An item built with the constructor has no internal name to map.
+            if (itemData.InternalItemName != null) stringToId[itemData.InternalItemName] = itemData.ItemID;
             idToString[itemData.ItemID] = itemData.InternalItemName;
         }
 

@@ -16,7 +16,7 @@ namespace ZenleVia.PlanetFactory.HexSphere
         [Header("Generation Settings")]
         [SerializeField, Range(0, 10f)] private int subdivisions = 3;
         [SerializeField] private float chunkSize = 3f;
-        [field: SerializeField] public float Radius { get; } = 5f;
+        [field: SerializeField] public float Radius { get; private set; } = 5f;
 
         [Header("Biomes")]
         [SerializeField] private BiomeEntry[] biomes = Array.Empty<BiomeEntry>();
@@ -118,8 +118,11 @@ namespace ZenleVia.PlanetFactory.HexSphere
             GenerateInnerSphere();
 
             // Population runs over later frames, so callers must not assume populators have
-            // finished when this method returns.
-            StartCoroutine(PopulateCoroutine());
+            // finished when this method returns. Edit mode runs no coroutines, so it populates at once.
+            if (Application.isPlaying)
+                StartCoroutine(PopulateCoroutine());
+            else
+                for (var populate = PopulateCoroutine(); populate.MoveNext();) { }
         }
 
         private void InitializeChunks()

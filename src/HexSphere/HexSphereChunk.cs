@@ -89,6 +89,8 @@ namespace ZenleVia.PlanetFactory.HexSphere
             // normals that Unity computes from the triangles.
             mesh.RecalculateNormals();
 
+            // The previous build's mesh is this chunk's own, so it is released.
+            if (meshFilter.sharedMesh != null) Destroy(meshFilter.sharedMesh);
             meshFilter.sharedMesh = mesh;
             IsDirty = false;
         }
@@ -140,7 +142,8 @@ namespace ZenleVia.PlanetFactory.HexSphere
 
                 // Find Neighbor Height
                 var neighbor = FindNeighborSharingEdge(tile, dirA, dirB);
-                bool hasNeighbor = neighbor != null;
+                // A destroyed neighbour is not drawn, so it hides no wall.
+                bool hasNeighbor = neighbor != null && !neighbor.IsDestroyed;
 
                 // If neighbor is LOWER, we show a side.
                 // If neighbor is HIGHER, the neighbor renders its own side.

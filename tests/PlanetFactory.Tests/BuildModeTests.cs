@@ -87,23 +87,25 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.Equal(13, buttons.Length); // exit + 12 structures
             Assert.Equal("ToolbarButton_Exit Build Mode", buttons[0]);
 
-            // The first structure, the drill, is refused without a deposit; the processing factory is allowed.
+            // The first structure, the drill, is refused without a deposit; the processing factory is allowed, and
+            // picked while hovering it shows its input marker opposite the output.
             Hover(tile, 2);
             Assert.Equal("GhostInvalid (Instance)", Ghost().sharedMaterial.name);
             Click("Processing Factory");
             Hover(tile, 2);
             Assert.Equal("Ghost (Instance)", Ghost().sharedMaterial.name);
             Assert.Same(tile, TileAt(Ghost().transform.root.gameObject));
+            int n = tile.Neighbors.Count;
+            Assert.Same(tile.Neighbors[n / 2], TileAt(Named("InputDebugSphere_0")[0]));
 
             // Rotate: the output marker moves to neighbour 1 and the input marker to the opposite side.
-            int n = tile.Neighbors.Count;
             Tap("<Keyboard>/r");
             Hover(tile);
             Assert.Same(tile.Neighbors[1], TileAt(Named("OutputDebugSphere_0")[0]));
             Assert.Same(tile.Neighbors[(1 + n / 2) % n], TileAt(Named("InputDebugSphere_0")[0]));
 
-            // Seven more turns with the mouse off the planet: back on the tile, the ghost, the marker and the
-            // landed structure all face neighbour 8 mod n.
+            // Seven more turns with the mouse off the planet: back on the tile, the ghost and the marker face
+            // neighbour 8 mod n.
             Mouse.current.position.SetValue(Vector2.zero);
             Step();
             Assert.Null(Ghost());
@@ -112,6 +114,17 @@ namespace ZenleVia.PlanetFactory.Tests
             Hover(tile);
             Vector3 facing = Vector3.ProjectOnPlane(tile.Neighbors[r].WorldPosition - tile.WorldPosition, tile.Normal).normalized;
             Assert.True(Vector3.Dot(Ghost().transform.root.forward, facing) > 0.99f);
+            Assert.Same(tile.Neighbors[r], TileAt(Named("OutputDebugSphere_0")[0]));
+
+            // Nine turns back with Shift, off the planet again: the marker and the landed structure face neighbour
+            // -1 mod n.
+            Mouse.current.position.SetValue(Vector2.zero);
+            Step();
+            InputDevice.Press("<Keyboard>/leftShift");
+            for (int i = 0; i < 9; i++) Tap("<Keyboard>/r");
+            InputDevice.Release("<Keyboard>/leftShift");
+            r = n - 1;
+            Hover(tile);
             Assert.Same(tile.Neighbors[r], TileAt(Named("OutputDebugSphere_0")[0]));
 
             Hold(Mouse.current.leftButton, 30);

@@ -57,6 +57,8 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.Single(grass.Contents);
             Step(70);
             Assert.IsType<ProcessingFactory>(Assert.Single(grass.Contents));
+            var conveyorPrefab = Prefab<ProceduralConveyor>("Conveyor"); // its rules require nothing
+            Assert.False(conveyorPrefab.CanCoexist(conveyorPrefab, grass.Contents.Single()));
             Request(processing, grass);
             Request(conveyor, grass);
             Step(70);

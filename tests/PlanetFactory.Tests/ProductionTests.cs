@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 using ZenleVia.PlanetFactory.Databases;
+using ZenleVia.PlanetFactory.Example;
 using ZenleVia.PlanetFactory.HexSphere.Tiles;
 
 namespace ZenleVia.PlanetFactory.Tests
@@ -48,7 +49,7 @@ namespace ZenleVia.PlanetFactory.Tests
             }
             Assert.Equal(1, most);
             Assert.InRange(made, 8, 10); // one ore a second from 1 s, a second on the belt, a second per plate
-            Assert.Equal("5 coal", Of(coalDrill.PullItem(99)));
+            Assert.Equal("23 coal", Of(coalDrill.PullItem(99))); // richness items a second: twice the wood
             Assert.Equal("11 wood", Of(cutter.PullItem(99)));
             Assert.Empty(Errors);
         }
@@ -73,6 +74,20 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.Equal("nothing", Of(g.PushItem(Stack("coal", 50))));
             Step(60 * 5);                                                    // two 2 s cycles
             Assert.Equal("48 coal", Of(g.PushItem(Stack("coal", 50))));
+
+            // A slot used up to its last item takes another item: a plate made from one ore, one coal burned, then a
+            // fuel registered at runtime from the item constructor (it has no internal name).
+            var f = Place<ProcessingFactory>(tiles.First(t => Fits<ProcessingFactory>(t, 0)), 0);
+            var g2 = Place<Generator>(tiles.First(t => Fits<Generator>(t, 0)), 0);
+            Assert.Equal("nothing", Of(f.PushItem(Stack("iron_ore", 1))));
+            Assert.Equal("nothing", Of(g2.PushItem(Stack("coal", 1))));
+            Step(60 * 3);
+            Assert.Equal("nothing", Of(f.PushItem(Stack("coal", 5))));
+            var peat = new ItemData(ItemCategories.Fuel, 61, "Peat", "", null, null);
+            GameHost.Set(peat, "maxStackSize", 50);
+            ItemDatabase.Instance.RegisterItemData(peat);
+            Assert.Same(peat, ItemDatabase.Instance.GetItemByID(61));
+            Assert.Equal("nothing", Of(g2.PushItem(new ItemStack(peat.ItemID, 5))));
             Assert.Empty(Errors);
         }
 
