@@ -19,9 +19,13 @@ namespace ZenleVia.PlanetFactory.Tests
 
         static void Key(string path) { InputDevice.Press(path); Step(); InputDevice.Release(path); Step(2); }
 
+        // Points at the planet collider's point under the tile's centre, where the tile shows as hovered.
+        static Vector3 Aim(HexTile t) =>
+            t.Planet.transform.position + t.Normal * t.Planet.GetComponent<SphereCollider>().radius * t.Planet.transform.lossyScale.x;
+
         static void Hover(HexTile tile, int frames = 1)
         {
-            for (int i = 0; i < frames; i++) { Mouse.current.position.SetValue(Camera.main.WorldToScreenPoint(tile.WorldPosition)); Step(); }
+            for (int i = 0; i < frames; i++) { Mouse.current.position.SetValue(Camera.main.WorldToScreenPoint(Aim(tile))); Step(); }
         }
 
         static HexTile Facing(NetworkPlanet planet, Func<HexTile, bool> match) => planet.HexSphere.Tiles.Where(match)
@@ -63,7 +67,7 @@ namespace ZenleVia.PlanetFactory.Tests
             CameraManager.Instance.SetTarget(bob.transform, false);
             Step(60);
             HexTile clicked = Facing(bob, t => true);
-            Mouse.current.position.SetValue(Camera.main.WorldToScreenPoint(clicked.WorldPosition));
+            Mouse.current.position.SetValue(Camera.main.WorldToScreenPoint(Aim(clicked)));
             Mouse.current.leftButton.Press();
             Hover(clicked, 2);
             Mouse.current.leftButton.Release();
@@ -232,6 +236,27 @@ namespace ZenleVia.PlanetFactory.Tests
             Assert.Equal(picked == id ? 161 : 160, damage.RemainingTiles);
 
             Assert.Equal("Player 'nobody' not found.", UniTerminal.Execute("destroy_tile nobody 1").Message);
+
+            // The highest tile destroyed: a neighbour it hid a wall of now shows that wall down to its base, in a
+            // rebuilt chunk mesh that replaces the old one.
+            HexTile top = home.HexSphere.Tiles.Where(t => !t.IsDestroyed).OrderByDescending(t => t.Data.Height).First();
+            HexTile side = top.Neighbors.First(t => !t.IsDestroyed);
+            var dirs = side.Data.CornerVertices.Select(v => v.normalized).ToList();
+            bool Shared(Vector3 d) => top.Data.CornerVertices.Any(v => (v.normalized - d).magnitude < 0.01f);
+            int a = Enumerable.Range(0, dirs.Count).First(k => Shared(dirs[k]) && Shared(dirs[(k + 1) % dirs.Count]));
+            Vector3 dirA = dirs[a], dirB = dirs[(a + 1) % dirs.Count];
+            float baseR = side.Data.CenterPosition.magnitude, topR = baseR + side.Data.Height;
+            Vector3[] wall = { dirA * topR, dirB * topR, dirB * baseR, dirA * baseR };
+            List<Mesh> Meshes() => home.GetComponentsInChildren<HexSphere.HexSphereChunk>().Select(c => c.GetComponent<MeshFilter>().sharedMesh)
+                .Where(m => m != null).ToList();
+            var meshes = Meshes();
+            bool HasWall() => Meshes().Select(m => m.vertices).Any(v => Enumerable.Range(0, v.Length)
+                .Any(i => i + 3 < v.Length && Enumerable.Range(0, 4).All(j => (v[i + j] - wall[j]).magnitude < 1e-4f)));
+            Assert.False(HasWall());
+            UniTerminal.Execute($"destroy_tile {name} {top.Data.ID}");
+            Step();
+            Assert.True(HasWall());
+            Assert.Contains(meshes, m => m == null);
             Assert.Empty(Errors);
         }
     }

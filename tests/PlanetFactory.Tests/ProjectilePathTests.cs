@@ -73,7 +73,9 @@ namespace ZenleVia.PlanetFactory.Tests
         public void TileUtilsFitScaleFaceANeighbourAndPickPointsInsideTheTile()
         {
             var host = BootAndHost();
-            HexTile tile = host.PlayerPlanet.HexSphere.Tiles.First(t => t.Neighbors.Count == 6);
+            // A hexagon whose neighbours' heights differ least from its own, so the look at each neighbour stays upright.
+            HexTile tile = host.PlayerPlanet.HexSphere.Tiles.Where(t => t.Neighbors.Count == 6)
+                .OrderBy(t => t.Neighbors.Max(n => Mathf.Abs(n.Data.Height - t.Data.Height))).First();
 
             // FitToTile: the larger horizontal extent of the object's meshes in its own space (its scale left out).
             var obj = new GameObject("Model");
