@@ -19,10 +19,6 @@ namespace ZenleVia.PlanetFactory.Tests
 
         static void Key(string path) { InputDevice.Press(path); Step(); InputDevice.Release(path); Step(2); }
 
-        // Points at the planet collider's point under the tile's centre, where the tile shows as hovered.
-        static Vector3 Aim(HexTile t) =>
-            t.Planet.transform.position + t.Normal * t.Planet.GetComponent<SphereCollider>().radius * t.Planet.transform.lossyScale.x;
-
         static void Hover(HexTile tile, int frames = 1)
         {
             for (int i = 0; i < frames; i++) { Mouse.current.position.SetValue(Camera.main.WorldToScreenPoint(Aim(tile))); Step(); }

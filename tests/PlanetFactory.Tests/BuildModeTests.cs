@@ -43,10 +43,6 @@ namespace ZenleVia.PlanetFactory.Tests
             Step(2);
         }
 
-        // The point of the planet's collider under the tile's centre: where the tile shows as hovered.
-        static Vector3 Aim(HexTile t) =>
-            t.Planet.transform.position + t.Normal * t.Planet.GetComponent<SphereCollider>().radius * t.Planet.transform.lossyScale.x;
-
         // Keeps the mouse on the tile's centre for some frames, as a user pointing at it.
         static void Hover(HexTile target, int frames = 1)
         {

@@ -54,5 +54,9 @@ namespace ZenleVia.PlanetFactory.Tests
         }
 
         protected static void Step(int frames = 1) => EngineLoop.Step(frames);
+
+        // The point of the planet's collider under the tile's centre: where the tile shows as hovered.
+        protected static Vector3 Aim(HexSphere.Tiles.HexTile t) =>
+            t.Planet.transform.position + t.Normal * t.Planet.GetComponent<SphereCollider>().radius * t.Planet.transform.lossyScale.x;
     }
 }
