@@ -16,8 +16,8 @@ namespace ZenleVia.PlanetFactory
         {
             // A client ID with no player info, or a user who was never set, counts as not an
             // admin.
-            var userId = PlayerManager.Instance.GetPlayerInfo(clientID);
-            if (userId != null && adminStatus.TryGetValue(userId.Value.UserID, out bool isAdmin))
+            var playerInfo = PlayerManager.Instance.GetPlayerInfo(clientID);
+            if (playerInfo != null && adminStatus.TryGetValue(playerInfo.Value.UserID, out bool isAdmin))
             {
                 return isAdmin;
             }

@@ -124,7 +124,7 @@ namespace ZenleVia.PlanetFactory
         {
             // Because null results are not cached, a miss makes the raycast run again on every
             // call in the same frame.
-            lastHit ??= GetHitPoint();
+            lastHit ??= RaycastFromMouse();
 
             if (lastHit == null)
             {
@@ -138,7 +138,7 @@ namespace ZenleVia.PlanetFactory
 
         public void SetCamera(Camera camera) => cam = camera;
 
-        private RaycastHit? GetHitPoint()
+        private RaycastHit? RaycastFromMouse()
         {
             if (cam == null) return null;
 

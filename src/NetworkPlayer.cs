@@ -41,7 +41,7 @@ namespace ZenleVia.PlanetFactory {
         }
 
         private void InitializePlayer() {
-            PlayerPlanet = PlayerManager.Instance.PlayerLookup[OwnerClientId].Item2;
+            PlayerPlanet = PlayerManager.Instance.PlayerLookup[OwnerClientId].planet;
             PlayerResources = GetComponent<PlayerResources>();
             ActionStack = GetComponent<ActionStack>();
 

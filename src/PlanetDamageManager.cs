@@ -137,19 +137,19 @@ namespace ZenleVia.PlanetFactory
                 response?.Invoke($"Player '{playerName}' does not have a planet.", true);
                 return;
             }
-            var controller = planet.GetComponent<PlanetDamageManager>();
-            if (controller == null)
+            var damageManager = planet.GetComponent<PlanetDamageManager>();
+            if (damageManager == null)
             {
                 response?.Invoke($"PlanetDamageController not found on player '{playerName}' planet.", true);
                 return;
             }
 
             // An ID that is missing or out of range is replaced by a random tile index.
-            if(tileId < 0 || tileId > (controller.hexSphere.TilesLookup.Count - 1))
+            if(tileId < 0 || tileId > (damageManager.hexSphere.TilesLookup.Count - 1))
             {
-                tileId = UnityEngine.Random.Range(0, controller.hexSphere.TilesLookup.Count);
+                tileId = UnityEngine.Random.Range(0, damageManager.hexSphere.TilesLookup.Count);
             }
-            controller.DestroyTile(tileId);
+            damageManager.DestroyTile(tileId);
             response?.Invoke($"Tile {tileId} destroyed on player '{playerName}' planet.", true);
         }
 
@@ -261,15 +261,15 @@ namespace ZenleVia.PlanetFactory
             // Iterates over a copy because RemoveContent changes the contents during the loop.
             foreach (var content in tile.Contents.ToArray())
             {
-                if (content is NetworkBehaviour netObj)
+                if (content is NetworkBehaviour networkContent)
                 {
                     if (IsServer)
                     {
-                        if (netObj.NetworkObject != null && netObj.NetworkObject.IsSpawned)
+                        if (networkContent.NetworkObject != null && networkContent.NetworkObject.IsSpawned)
                         {
-                            DLogger.LogWarning($"Despawning {netObj.name} on tile {tileId} for client {NetworkManager.Singleton.LocalClientId}");
+                            DLogger.LogWarning($"Despawning {networkContent.name} on tile {tileId} for client {NetworkManager.Singleton.LocalClientId}");
                             // Despawn(true) also destroys the content's GameObject on every peer.
-                            netObj.NetworkObject.Despawn(true);
+                            networkContent.NetworkObject.Despawn(true);
                         }
                     }
                 }

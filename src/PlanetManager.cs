@@ -205,13 +205,13 @@ namespace ZenleVia.PlanetFactory
         private void OnDrawGizmos()
         {
             Gizmos.color = Color.green;
-            DrawGizmoCirle(planetOrbitMinDistance);
+            DrawGizmoCircle(planetOrbitMinDistance);
 
             Gizmos.color = Color.red;
-            DrawGizmoCirle(planetOrbitMaxDistance);
+            DrawGizmoCircle(planetOrbitMaxDistance);
         }
 
-        private void DrawGizmoCirle(float radius)
+        private void DrawGizmoCircle(float radius)
         {
             Vector3 v0 = Vector3.zero, v1 = Vector3.zero;
 

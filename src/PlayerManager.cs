@@ -119,7 +119,7 @@ namespace ZenleVia.PlanetFactory
 			}
 		}
 
-		#region Singleton Handling
+		#region Network Spawn
 		public override void OnNetworkSpawn()
 		{
 			if (IsServer)

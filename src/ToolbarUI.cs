@@ -228,12 +228,12 @@ namespace ZenleVia.PlanetFactory
 			}
 		}
 
-		private string GetKeybindingDisplayName(InputAction actionReference)
+		private string GetKeybindingDisplayName(InputAction inputAction)
 		{
-			if (actionReference == null)
+			if (inputAction == null)
 				return "";
 
-			var bindings = actionReference.bindings;
+			var bindings = inputAction.bindings;
 			return bindings.Count > 0
 				? bindings[0].ToDisplayString()
 				: "";

@@ -166,11 +166,11 @@ namespace ZenleVia.PlanetFactory
             HexTile sourceTile = null;
             if (!bypassValidation)
             {
-                sourceTile = ResolveSourceTile(weaponId, sourcePlayerObjs.Value.Item2, targetPlanet, out rocketSilo);
+                sourceTile = ResolveSourceTile(weaponId, sourcePlayerObjs.Value.planet, targetPlanet, out rocketSilo);
             }
             else
             {
-                sourceTile = sourcePlayerObjs.Value.Item2.HexSphere.GetTile(0);
+                sourceTile = sourcePlayerObjs.Value.planet.HexSphere.GetTile(0);
             }
 
             if (sourceTile == null)
@@ -200,7 +200,7 @@ namespace ZenleVia.PlanetFactory
             var attackId = nextAttackId++;
 
             // From this point on, we can initiate the attack on the target tile.
-            InitiateAttackOnTile(sourcePlayerObjs.Value.Item1.OwnerClientId, weaponData.ItemID, targetPlanet, targetTileId, sourceTileId, attackId, attackUpdate);
+            InitiateAttackOnTile(sourcePlayerObjs.Value.player.OwnerClientId, weaponData.ItemID, targetPlanet, targetTileId, sourceTileId, attackId, attackUpdate);
 
             return AttackResult.Success;
         }
@@ -530,7 +530,7 @@ namespace ZenleVia.PlanetFactory
             }
 
             // The toggle's own setting is put back afterwards, also when the request throws.
-            bool toggledBypass = bypassValidation;
+            bool previousBypassValidation = bypassValidation;
             bypassValidation = true;
             try
             {
@@ -539,23 +539,23 @@ namespace ZenleVia.PlanetFactory
             }
             finally
             {
-                bypassValidation = toggledBypass;
+                bypassValidation = previousBypassValidation;
             }
         }
 
         private bool bypassValidation = false;
 
         [ConsoleCommand("weaponmanager_toggle_bypass_validation", "Toggles bypassing attack validation for testing purposes.", Flags = CommandFlags.ServerOnly)]
-        private void ToggleBypassValidationChat(CommandResponseDelegate repsonse)
+        private void ToggleBypassValidationCommand(CommandResponseDelegate response)
         {
             if (!IsServer)
             {
-                repsonse.Invoke("Only the server can toggle bypass validation.", false);
+                response.Invoke("Only the server can toggle bypass validation.", false);
                 return;
             }
 
             bypassValidation = !bypassValidation;
-            repsonse.Invoke($"Bypass validation is now {(bypassValidation ? "enabled" : "disabled")}.", true);
+            response.Invoke($"Bypass validation is now {(bypassValidation ? "enabled" : "disabled")}.", true);
         }
 
 
