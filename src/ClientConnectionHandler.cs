@@ -32,8 +32,7 @@ namespace ZenleVia.PlanetFactory {
             }
 
             // Serialize and apply connection data
-            byte[] connectionData = SerializePayload(payload);
-            networkManager.NetworkConfig.ConnectionData = connectionData;
+            networkManager.NetworkConfig.ConnectionData = SerializePayload(payload);
 
             // Start the client
             networkManager.StartClient();
@@ -51,8 +50,7 @@ namespace ZenleVia.PlanetFactory {
             
             var networkManager = GetComponent<NetworkManager>();
 
-            byte[] connectionData = SerializePayload(payload);
-            networkManager.NetworkConfig.ConnectionData = connectionData;
+            networkManager.NetworkConfig.ConnectionData = SerializePayload(payload);
 
             networkManager.StartHost();
         }
@@ -68,7 +66,7 @@ namespace ZenleVia.PlanetFactory {
         private byte[] SerializePayload(JoinPayload payload) {
             // A 128-byte initial size fits a 16-byte guid plus a 64-byte fixed string;
             // WriteValueSafe checks the size before each write.
-            using var writer = new FastBufferWriter(128, Unity.Collections.Allocator.Temp);
+            using var writer = new FastBufferWriter(128, Allocator.Temp);
             writer.WriteValueSafe(payload);
             return writer.ToArray();
         }

@@ -30,7 +30,7 @@ namespace ZenleVia.PlanetFactory {
                 byte[] payloadDataArray = request.Payload;
                 // A short or malformed payload makes ReadValueSafe throw, and the catch below
                 // turns that into a rejection.
-                FastBufferReader reader = new(payloadDataArray, Unity.Collections.Allocator.Temp, payloadDataArray.Length);
+                FastBufferReader reader = new(payloadDataArray, Allocator.Temp, payloadDataArray.Length);
                 reader.ReadValueSafe(out JoinPayload payload);
 
                 // Log the username for debugging

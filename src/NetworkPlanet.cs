@@ -60,12 +60,10 @@ namespace ZenleVia.PlanetFactory {
         }
 
         private IPlanetComponent[] CreateRuntimeComponents() {
-            IPlanetComponent[] runtimeComponents = new IPlanetComponent[] {
+            return new IPlanetComponent[] {
                 new PlanetContentManager(),
                 new PlanetResourceGenerator(resourceConfigs)
             };
-
-            return runtimeComponents;
         }
 
         protected override void OnNetworkPostSpawn() {

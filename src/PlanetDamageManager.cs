@@ -240,7 +240,7 @@ namespace ZenleVia.PlanetFactory
             int newHealth = Mathf.Max(0, tileStatus.CurrentHealth - args.DamageAmount);
             tileStatus.PreviousHealth = tileStatus.CurrentHealth;
             tileStatus.CurrentHealth = newHealth;
-            tileInfo[FindTileIndex(args.TargetTileId)] = tileStatus; // Update the tile status in the network list
+            tileInfo[tileIndex] = tileStatus; // Update the tile status in the network list
 
             #endregion
 

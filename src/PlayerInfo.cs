@@ -75,8 +75,7 @@ namespace ZenleVia.PlanetFactory
 			PlayerInfo[] clientInfo = new PlayerInfo[connectedClients.Count];
 			for (int i = 0; i < connectedClients.Count; i++)
 			{
-				var info = connectedClients[i];
-				clientInfo[i] = info;
+				clientInfo[i] = connectedClients[i];
 			}
 			return clientInfo;
 		}

@@ -51,8 +51,7 @@ namespace ZenleVia.PlanetFactory
 					throw new Exception("ToolbarButton component missing on prefab");
 			}
 
-			ToolbarButton instance = Instantiate(prefab);
-			return instance;
+			return Instantiate(prefab);
 		}
 	}
 }

@@ -109,8 +109,6 @@ namespace ZenleVia.PlanetFactory
 
 			if (attackModeButtons.Count == 0)
 			{
-				NetworkPlayer localPlayer = PlayerManager.Instance.GetLocalPlayer();
-
 				ToolbarButton exitBtn = await CreateToolbarButtonAsync("Exit Attack Mode", null, "Esc", exitModeAction);
 				attackModeButtons.Add(exitBtn);
 

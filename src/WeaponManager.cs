@@ -379,8 +379,8 @@ namespace ZenleVia.PlanetFactory
                 return false;
             }
 
-            sourcePlayerObjs = (sObjs.Value.Item1, sObjs.Value.Item2);
-            targetPlayerObjs = (tObjs.Value.Item1, tObjs.Value.Item2);
+            sourcePlayerObjs = sObjs.Value;
+            targetPlayerObjs = tObjs.Value;
 
             return true;
         }
@@ -441,7 +441,7 @@ namespace ZenleVia.PlanetFactory
 
             while (visual != null)
             {
-                float elapsed = (float)NetworkManager.Singleton.ServerTime.Time - serverStartTime;
+                float elapsed = NetworkManager.Singleton.ServerTime.TimeAsFloat - serverStartTime;
                 if (elapsed > travelTime) yield break;
 
                 float t = Mathf.Clamp01(elapsed / travelTime);
