@@ -116,8 +116,6 @@ namespace ZenleVia.PlanetFactory
         /// </summary>
         public override void OnUpdate()
         {
-            // We move the calculation of physics/input to Update
-            // We apply the actual transform in LateUpdate to match the follow target.
             HandleMomentumMovement();
             HandleRoll();
             HandleZoom();
@@ -129,10 +127,10 @@ namespace ZenleVia.PlanetFactory
             // accumulating.
             if (mgr.TargetTransform == null) return;
 
-            // 1. Smooth Follow Position
+            // Smooth Follow Position
             mgr.FollowTransform.position = Vector3.SmoothDamp(mgr.FollowTransform.position, mgr.TargetTransform.position, ref followVelocity, mgr.FollowSmoothTime);
 
-            // 2. Calculate Final Rotation
+            // Calculate Final Rotation
             // Combine Tracking (Initial Offset relative to Target) + Player Control (Current Offset)
 
             // If we are keeping rotation relative to planet:
@@ -157,7 +155,7 @@ namespace ZenleVia.PlanetFactory
             // Smooth Position
             mgr.transform.position = Vector3.SmoothDamp(mgr.transform.position, goalPos, ref cameraVelocity, mgr.FollowSmoothTime);
 
-            // 4. Apply Roll 
+            // Apply Roll
             Vector3 tiltAxis = (mgr.transform.position - mgr.FollowTransform.position).normalized;
             // Roll is applied around the actual smoothed camera-to-follow axis, not the goal axis,
             // so it stays centred on the view while position catches up.
