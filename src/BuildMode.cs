@@ -215,17 +215,17 @@ namespace ZenleVia.PlanetFactory
 
             ITileContent target = null;
 
-            foreach (var item in tile.Contents)
+            foreach (var content in tile.Contents)
             {
-                if (item is IStructure s && s.ID == currentStructureId)
+                if (content is IStructure s && s.ID == currentStructureId)
                 {
-                    target = item;
+                    target = content;
                     break;
                 }
 
-                if (item is PendingStructureProxy)
+                if (content is PendingStructureProxy)
                 {
-                    target = item;
+                    target = content;
                     break;
                 }
             }

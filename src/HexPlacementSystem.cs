@@ -326,14 +326,14 @@ namespace ZenleVia.PlanetFactory
             GameObject instance = Object.Instantiate(structurePrefab.gameObject);
 
             // Gather all MonoBehaviours (Components)
-            var monoBehaviours = new System.Collections.Generic.List<Object>();
-            monoBehaviours.AddRange(instance.GetComponentsInChildren<MonoBehaviour>());
+            var componentsToStrip = new System.Collections.Generic.List<Object>();
+            componentsToStrip.AddRange(instance.GetComponentsInChildren<MonoBehaviour>());
 
             // Gather all Colliders
-            monoBehaviours.AddRange(instance.GetComponentsInChildren<Collider>());
+            componentsToStrip.AddRange(instance.GetComponentsInChildren<Collider>());
 
             // Destroy each component, including colliders
-            foreach (Object obj in monoBehaviours)
+            foreach (Object obj in componentsToStrip)
             {
                 Object.Destroy(obj);
             }

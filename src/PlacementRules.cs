@@ -39,9 +39,9 @@ namespace ZenleVia.PlanetFactory
             // Content sitting on a tile whose contents satisfy this rule's requirements does not
             // block the tile. This lets a collector share a tile with the resource feature it
             // needs; rules that require nothing get no such exception.
-            bool isParentTileBlocker = other.ParentTile != null && requiredContents?.Length > 0 && HasRequiredContent(other.ParentTile);
+            bool otherTileHasRequiredContent = other.ParentTile != null && requiredContents?.Length > 0 && HasRequiredContent(other.ParentTile);
 
-            if (!isParentTileBlocker && blocksTile && other.PlacementRules.blocksTile) return false;
+            if (!otherTileHasRequiredContent && blocksTile && other.PlacementRules.blocksTile) return false;
 
             // Two instances of the same rules asset can never share a tile when blocksSameType is
             // set.

@@ -24,7 +24,7 @@ namespace ZenleVia.PlanetFactory
         readonly Dictionary<Type, int> typeCounts = new();
 
         // Specialized lookups
-        readonly Dictionary<TileContentID, HashSet<INetworkedTileContent>> byStructureID = new();
+        readonly Dictionary<TileContentID, HashSet<INetworkedTileContent>> byContentID = new();
 
         /// <summary>Read-only view of all tile contents</summary>
         public IReadOnlyCollection<ITileContent> AllContents => allContents;
@@ -42,7 +42,7 @@ namespace ZenleVia.PlanetFactory
         public IEnumerable<INetworkedTileContent> GetContentById(TileContentID id)
         {
             // The live set is returned; registering or unregistering while enumerating it throws.
-            if (byStructureID.TryGetValue(id, out var set)) return set;
+            if (byContentID.TryGetValue(id, out var set)) return set;
             return Array.Empty<INetworkedTileContent>();
         }
 
@@ -76,7 +76,7 @@ namespace ZenleVia.PlanetFactory
 
             allContents.Clear();
             typeCounts.Clear();
-            byStructureID.Clear();
+            byContentID.Clear();
         }
 
         public void RegisterContent(ITileContent content)
@@ -89,8 +89,8 @@ namespace ZenleVia.PlanetFactory
 
             if (content is INetworkedTileContent networked)
             {
-                if (!byStructureID.TryGetValue(networked.ID, out var set))
-                    byStructureID[networked.ID] = set = new HashSet<INetworkedTileContent>();
+                if (!byContentID.TryGetValue(networked.ID, out var set))
+                    byContentID[networked.ID] = set = new HashSet<INetworkedTileContent>();
                 set.Add(networked);
             }
         }
@@ -111,10 +111,10 @@ namespace ZenleVia.PlanetFactory
             }
 
             if (content is INetworkedTileContent networked &&
-                byStructureID.TryGetValue(networked.ID, out var set))
+                byContentID.TryGetValue(networked.ID, out var set))
             {
                 set.Remove(networked);
-                if (set.Count == 0) byStructureID.Remove(networked.ID);
+                if (set.Count == 0) byContentID.Remove(networked.ID);
             }
         }
 

@@ -8,13 +8,13 @@ namespace ZenleVia.PlanetFactory
     public abstract class ResourceCollector : ProductionStructure
     {
         public override int InputTileCount => 0;
-        private Recipe? tmpRecipe;
+        private Recipe? harvestRecipe;
 
         /// <summary>
         /// The recipe is fixed at placement. It stays null when the tile has no resource feature,
         /// so the collector never works.
         /// </summary>
-        protected override Recipe? DetermineNextRecipe() => tmpRecipe;
+        protected override Recipe? DetermineNextRecipe() => harvestRecipe;
 
         protected override void OnPlaced(IOPlacementContext ctx)
         {
@@ -40,7 +40,7 @@ namespace ZenleVia.PlanetFactory
                 baseProductionTime = 1f / resource.Richness
             };
 
-            tmpRecipe = recipe;
+            harvestRecipe = recipe;
         }
     }
 }

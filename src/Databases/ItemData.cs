@@ -58,9 +58,9 @@ namespace ZenleVia.PlanetFactory.Databases
         /// Leaves internalItemName and maxStackSize at their defaults, so an item built this way
         /// has no internal name.
         /// </summary>
-        public ItemData(ItemCategories type, ItemID id, string name, string description, Sprite icon, GameObject worldModelPrefab)
+        public ItemData(ItemCategories categories, ItemID id, string name, string description, Sprite icon, GameObject worldModelPrefab)
         {
-            itemCategories = type;
+            itemCategories = categories;
             this.id = id;
             this.name = name;
             this.description = description;

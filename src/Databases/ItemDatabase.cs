@@ -53,9 +53,9 @@ namespace ZenleVia.PlanetFactory.Databases
             }
 
             // Runs once per loaded item, so the log grows with the catalogue size.
-            foreach (var i in AllData)
+            foreach (var item in AllData)
             {
-                DLogger.LogDev($"Loaded Item: ID={i.ItemID.ID}, Name='{i.Name}', InternalName='{i.InternalItemName}', Categories={i.Categories}, MaxStackSize={i.MaxStackSize}");
+                DLogger.LogDev($"Loaded Item: ID={item.ItemID.ID}, Name='{item.Name}', InternalName='{item.InternalItemName}', Categories={item.Categories}, MaxStackSize={item.MaxStackSize}");
             }
 
             DLogger.LogDev($"ItemDatabase initialized with {lookup.Count} items.");

@@ -42,14 +42,14 @@ namespace ZenleVia.PlanetFactory.HexSphere
             // preferred biome before the quotas fill.
             scored = scored.OrderByDescending(t => t.Scores.Max(s => s.Item2) - t.Scores.Min(s => s.Item2)).ToList();
 
-            foreach (var tile in scored)
+            foreach (var tileScore in scored)
             {
-                foreach (var (biome, score) in tile.Scores.OrderByDescending(s => s.Item2))
+                foreach (var (biome, score) in tileScore.Scores.OrderByDescending(s => s.Item2))
                 {
                     // Falls back to lower-scored biomes once a tile's favourite quota is used up.
                     if (biomeCounts[biome] > 0)
                     {
-                        tile.Tile.Biome = biome;
+                        tileScore.Tile.Biome = biome;
                         biomeCounts[biome]--;
                         break;
                     }

@@ -74,11 +74,11 @@ namespace ZenleVia.PlanetFactory.HexSphere
             // Each noise channel gets its own random offset, so height, temperature and moisture
             // come from different noise fields. The calls must stay in this order or the seed maps
             // to different offsets.
-            var offsetX = new Vector3(rng.Next(-10000, 10000), rng.Next(-10000, 10000), rng.Next(-10000, 10000));
-            var offsetY = new Vector3(rng.Next(-10000, 10000), rng.Next(-10000, 10000), rng.Next(-10000, 10000));
-            var offsetZ = new Vector3(rng.Next(-10000, 10000), rng.Next(-10000, 10000), rng.Next(-10000, 10000));
+            var heightOffset = new Vector3(rng.Next(-10000, 10000), rng.Next(-10000, 10000), rng.Next(-10000, 10000));
+            var temperatureOffset = new Vector3(rng.Next(-10000, 10000), rng.Next(-10000, 10000), rng.Next(-10000, 10000));
+            var moistureOffset = new Vector3(rng.Next(-10000, 10000), rng.Next(-10000, 10000), rng.Next(-10000, 10000));
 
-            var noiseOffsets = (offsetX, offsetY, offsetZ);
+            var noiseOffsets = (heightOffset, temperatureOffset, moistureOffset);
 
             // Destroy is deferred and only allowed in play mode. In the editor the children are
             // copied to a list first, because DestroyImmediate while iterating the transform would
@@ -278,12 +278,12 @@ namespace ZenleVia.PlanetFactory.HexSphere
             {
                 var biome = data.Biome;
                 int minHeight = biome.BiomeHeightRange.x;
-                int maxHeight2 = biome.BiomeHeightRange.y;
+                int biomeMaxHeight = biome.BiomeHeightRange.y;
 
                 // The height is scaled, clamped to the biome's range, then snapped to whole steps.
                 // For example, with value 0.6, maxHeight 5, range (1, 3) and stepHeight 0.5, we
                 // get 2.4, then rounding gives 2, and 2 × 0.5 = 1.0.
-                float heightValue = Mathf.Clamp(heightValues[data] * (maxHeight - 1), minHeight, maxHeight2);
+                float heightValue = Mathf.Clamp(heightValues[data] * (maxHeight - 1), minHeight, biomeMaxHeight);
                 data.Height = Mathf.RoundToInt(heightValue) * stepHeight;
 
                 var tile = new HexTile(data, planet);
@@ -445,10 +445,10 @@ namespace ZenleVia.PlanetFactory.HexSphere
         private List<float> candidateDistances = new List<float>();
 
         /// <summary>
-        /// Keeps the depth chunks nearest to worldPosition by replacing the farthest candidate each
+        /// Keeps the count chunks nearest to worldPosition by replacing the farthest candidate each
         /// time. The returned list is a reused field, so each call overwrites the previous result.
         /// </summary>
-        private List<HexSphereChunk> GetClosestChunks(Vector3 worldPosition, int depth)
+        private List<HexSphereChunk> GetClosestChunks(Vector3 worldPosition, int count)
         {
             chunkCandidates.Clear();
             candidateDistances.Clear();
@@ -457,7 +457,7 @@ namespace ZenleVia.PlanetFactory.HexSphere
             {
                 float dist = (chunk.transform.GetObjectCenter() - worldPosition).sqrMagnitude;
 
-                if (chunkCandidates.Count < depth)
+                if (chunkCandidates.Count < count)
                 {
                     chunkCandidates.Add(chunk);
                     candidateDistances.Add(dist);

@@ -164,12 +164,12 @@ namespace ZenleVia.PlanetFactory.HexSphere
             // Build neighbor and corner info from triangles
             foreach (var tri in triangles)
             {
-                // This is the face centroid, used as a tile corner, not a true normal; it lies
-                // inside the sphere until rescaled below.
-                Vector3 faceNormal = (vertices[tri.v1] + vertices[tri.v2] + vertices[tri.v3]) / 3.0f;
-                AddValueToDict(cornerMap, tri.v1, faceNormal);
-                AddValueToDict(cornerMap, tri.v2, faceNormal);
-                AddValueToDict(cornerMap, tri.v3, faceNormal);
+                // The face centroid is used as a tile corner; it lies inside the sphere until
+                // rescaled below.
+                Vector3 faceCenter = (vertices[tri.v1] + vertices[tri.v2] + vertices[tri.v3]) / 3.0f;
+                AddValueToDict(cornerMap, tri.v1, faceCenter);
+                AddValueToDict(cornerMap, tri.v2, faceCenter);
+                AddValueToDict(cornerMap, tri.v3, faceCenter);
 
                 AddNeighbor(tiles[tri.v1], tiles[tri.v2].ID);
                 AddNeighbor(tiles[tri.v1], tiles[tri.v3].ID);

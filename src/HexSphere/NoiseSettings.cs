@@ -30,14 +30,14 @@ namespace ZenleVia.PlanetFactory.HexSphere
         /// <summary>
         /// Copies every field so callers can change the copy without touching the asset.
         /// </summary>
-        public NoiseSettings(NoiseSettings referene)
+        public NoiseSettings(NoiseSettings source)
         {
-            this.scale = referene.scale;
-            this.octaves = referene.octaves;
-            this.lacunarity = referene.lacunarity;
-            this.persistence = referene.persistence;
-            this.strength = referene.strength;
-            this.offset = referene.offset;
+            this.scale = source.scale;
+            this.octaves = source.octaves;
+            this.lacunarity = source.lacunarity;
+            this.persistence = source.persistence;
+            this.strength = source.strength;
+            this.offset = source.offset;
         }
     }
 }
