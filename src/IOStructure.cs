@@ -88,7 +88,7 @@ namespace ZenleVia.PlanetFactory
             if (incomingStack.quantity <= 0)
                 return incomingStack;
 
-            var itemData = Database<ItemDatabase, ItemID, ItemData, ItemDefinition>.Instance.GetItemByID(incomingStack.itemID);
+            var itemData = ItemDatabase.Instance.GetItemByID(incomingStack.itemID);
 
             // Check if the item is of an accepted category for this structure
             if (itemData == null || !HasAcceptedCategory(itemData) || !CanAcceptItem(itemData))
@@ -303,7 +303,7 @@ namespace ZenleVia.PlanetFactory
             else return; // Cannot accept different items in output buffer
 
             // Clamp to max stack size
-            ItemData itemData = Database<ItemDatabase, ItemID, ItemData, ItemDefinition>.Instance.GetItemByID(currentOutput.itemID);
+            ItemData itemData = ItemDatabase.Instance.GetItemByID(currentOutput.itemID);
             int maxStackSize = itemData != null ? itemData.MaxStackSize : 999;
 
             currentOutput.quantity = Mathf.Min(currentOutput.quantity, maxStackSize);

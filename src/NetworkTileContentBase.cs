@@ -150,7 +150,7 @@ namespace ZenleVia.PlanetFactory
 				return true;
 
 			//Creates a context with this tiles currently "facing" neighbor index
-			return PlacementRules.CanPlace(new (tile, this, FacingNeighborIndex)) == true && tile.CanHoldContent(this) == true;
+			return PlacementRules.CanPlace(new (tile, this, FacingNeighborIndex)) && tile.CanHoldContent(this);
 		}
 
 		public virtual bool CanPlace(PlacementContext ctx)
@@ -159,7 +159,7 @@ namespace ZenleVia.PlanetFactory
 				return true;
 
 			// Uses ctx.Content rather than this, so the check covers whatever the context carries.
-			return PlacementRules.CanPlace(ctx) == true && ctx.Tile.CanHoldContent(ctx.Content) == true;
+			return PlacementRules.CanPlace(ctx) && ctx.Tile.CanHoldContent(ctx.Content);
 		}
 
 		public virtual bool CanCoexist(ITileContent self, ITileContent other)

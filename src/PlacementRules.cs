@@ -69,9 +69,7 @@ namespace ZenleVia.PlanetFactory
             // A null or empty list allows every biome.
             if (allowedBiomes == null || allowedBiomes.Length == 0) return true;
 
-            bool test = allowedBiomes.Contains(biome);
-
-            return test;
+            return allowedBiomes.Contains(biome);
         }
 
         public bool HasRequiredContent(HexTile tile)
@@ -82,9 +80,7 @@ namespace ZenleVia.PlanetFactory
 
             var contentsAsNetworked = tile.Contents.OfType<INetworkedTileContent>();
             // Only networked contents are checked, matched by ID. Any one match is enough.
-            bool test = requiredContents.Any(contentDef => contentsAsNetworked.Any(c => c.ID == contentDef.Value.ID));
-
-            return test;
+            return requiredContents.Any(contentDef => contentsAsNetworked.Any(c => c.ID == contentDef.Value.ID));
         }
     }
 }

@@ -112,7 +112,7 @@ namespace ZenleVia.PlanetFactory
 
         private void SpawnVisualForItem(NetworkConveyorItem item)
         {
-            ItemData data = Database<ItemDatabase, ItemID, ItemData, ItemDefinition>.Instance.GetItemByID(item.Stack.itemID);
+            ItemData data = ItemDatabase.Instance.GetItemByID(item.Stack.itemID);
             GameObject prefab = data?.WorldModelPrefab ?? fallbackVisualPrefab;
             if (prefab != null) visualPool.Add(Instantiate(prefab, transform));
         }

@@ -27,7 +27,7 @@ namespace ZenleVia.PlanetFactory
         protected float ProductionInterval =>
             (currentRecipe.HasValue ? currentRecipe.Value.baseProductionTime : baseProductionInterval) * productionTimeMultiplier;
         protected virtual ItemData ProducedItemData => currentRecipe.HasValue
-            ? Database<ItemDatabase, ItemID, ItemData, ItemDefinition>.Instance.GetItemByID(currentRecipe.Value.outputItem.itemID)
+            ? ItemDatabase.Instance.GetItemByID(currentRecipe.Value.outputItem.itemID)
             : null;
 
         protected override void OnPlaced(IOPlacementContext ctx)
@@ -130,10 +130,10 @@ namespace ZenleVia.PlanetFactory
 
             // Zero IDs count as empty slots. The lookup itself still receives the full array,
             // empty slots included.
-            var ids = System.Array.FindAll(cachedInputIds, id => id != 0);
+            var ids = System.Array.FindAll(cachedInputIds, id => id != ItemID.None);
             if (ids.Length < InputTileCount) return null;
 
-            return Database<RecipeDatabase, ItemID[], Recipe, RecipeDefinition>.Instance.TryGetRecipe(cachedInputIds, out var recipe)
+            return RecipeDatabase.Instance.TryGetRecipe(cachedInputIds, out var recipe)
                 ? recipe
                 : (Recipe?)null;
         }

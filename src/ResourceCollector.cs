@@ -31,16 +31,12 @@ namespace ZenleVia.PlanetFactory
 
             // Only the first resource feature on the tile is harvested.
             ResourceFeature resourceFeature = resourceFeatures.First();
-            (ItemData Resource, float Richness) resource = (resourceFeature.ResourceItem.Value, resourceFeature.Richness);
-
-            Recipe recipe = new()
+            harvestRecipe = new Recipe
             {
                 inputItems = new ItemStack[] { },
-                outputItem = new ItemStack(resource.Resource.ItemID, 1),
-                baseProductionTime = 1f / resource.Richness
+                outputItem = new ItemStack(resourceFeature.ResourceItem.Value.ItemID, 1),
+                baseProductionTime = 1f / resourceFeature.Richness
             };
-
-            harvestRecipe = recipe;
         }
     }
 }

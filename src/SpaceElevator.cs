@@ -30,7 +30,7 @@ namespace ZenleVia.PlanetFactory
         {
             if (incomingStack.IsEmpty) return incomingStack;
 
-            ItemData data = Database<ItemDatabase, ItemID, ItemData, ItemDefinition>.Instance.GetItemByID(incomingStack.itemID);
+            ItemData data = ItemDatabase.Instance.GetItemByID(incomingStack.itemID);
             // Items with no database entry are refused whole.
             if (data == null) return incomingStack;
 

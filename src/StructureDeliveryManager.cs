@@ -186,7 +186,7 @@ namespace ZenleVia.PlanetFactory
         {
             while (pod != null)
             {
-                float elapsed = (float)NetworkManager.Singleton.ServerTime.Time - serverStartTime;
+                float elapsed = NetworkManager.Singleton.ServerTime.TimeAsFloat - serverStartTime;
                 // A zero or negative travelTime puts the pod at the end of the arc at once instead
                 // of dividing by zero.
                 float t = travelTime > 0f ? Mathf.Clamp01(elapsed / travelTime) : 1f;

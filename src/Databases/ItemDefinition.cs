@@ -23,6 +23,6 @@ namespace ZenleVia.PlanetFactory.Databases
         /// <summary>
         /// Convenient accessor to the item ID of the item data
         /// </summary>
-        public ItemID ItemID => itemData != null ? itemData.ItemID : (ItemID)0;
+        public ItemID ItemID => itemData != null ? itemData.ItemID : ItemID.None;
     }
 }

@@ -19,11 +19,11 @@ namespace ZenleVia.PlanetFactory.Databases
                     var inputRef = inputItems[i].itemDefinition;
                     // A missing item reference becomes ID 0; lookups drop 0 from their inputs but
                     // the stored key keeps it, so such recipes never match.
-                    ItemID id = inputRef != null ? inputRef.Value.ItemID : (ItemID)0;
+                    ItemID id = inputRef != null ? inputRef.Value.ItemID : ItemID.None;
                     inputs[i] = new ItemStack(id, inputItems[i].quantity);
                 }
 
-                ItemID outputId = outputItem != null ? outputItem.Value.ItemID : (ItemID)0;
+                ItemID outputId = outputItem != null ? outputItem.Value.ItemID : ItemID.None;
                 var output = new ItemStack(outputId, outputQuantity);
 
                 return new Recipe(inputs, output, baseProductionTime);

@@ -106,8 +106,7 @@ namespace ZenleVia.PlanetFactory.HexSphere
             // GetOrderedNeighbors looks neighbour ids up there.
             foreach (var tile in tilesLookup.Values)
             {
-                var neighbors = GetOrderedNeighbors(tile);
-                tile.SetNeighbors(neighbors);
+                tile.SetNeighbors(GetOrderedNeighbors(tile));
             }
 
             sphereCollider.radius = Radius;
@@ -437,8 +436,7 @@ namespace ZenleVia.PlanetFactory.HexSphere
                 return neighborTiles.ToArray();
             }
 
-            var neighborsWithDepth = GetNeighborsWithDepth(tile, depth);
-            return neighborsWithDepth.Keys.ToArray();
+            return GetNeighborsWithDepth(tile, depth).Keys.ToArray();
         }
 
         private List<HexSphereChunk> chunkCandidates = new List<HexSphereChunk>();

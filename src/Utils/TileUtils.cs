@@ -53,14 +53,13 @@ namespace ZenleVia.PlanetFactory.Utils
         public static Vector3 GetRandomPointInTile(HexTile tile, System.Random rng)
         {
             List<Vector3> corners = tile.Data.CornerVertices;
-            Vector3 center = tile.Data.CenterPosition;
 
             int triCount = corners.Count;
             // Picks one fan triangle (centre, corner, next corner) with equal odds, whatever its
             // area.
             int triIndex = rng.Next(0, triCount);
 
-            Vector3 v0 = center;
+            Vector3 v0 = tile.Data.CenterPosition;
             Vector3 v1 = corners[triIndex];
             Vector3 v2 = corners[(triIndex + 1) % triCount];
 
@@ -74,13 +73,10 @@ namespace ZenleVia.PlanetFactory.Utils
             Vector3 localPoint = v0 + b1 * (v1 - v0) + b2 * (v2 - v0);
 
             // Local → world → back to planet-local space
-            Transform t = tile.Planet.transform;
             // This pair transforms with the same planet transform and ends in the same
             // planet-local space as localPoint.
-            Vector3 worldPoint = t.TransformPoint(localPoint);
-            Vector3 relativeToTile = tile.Planet.transform.InverseTransformPoint(worldPoint);
-
-            return relativeToTile;
+            Vector3 worldPoint = tile.Planet.transform.TransformPoint(localPoint);
+            return tile.Planet.transform.InverseTransformPoint(worldPoint);
         }
     }
 }
