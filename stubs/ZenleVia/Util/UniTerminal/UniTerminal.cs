@@ -13,7 +13,7 @@ namespace ZenleVia.Util.UniTerminal
     /// <summary>
     /// The console. Host API: Execute(line) returns (Message, Success) or Execute(line, callback) forwards each
     /// response; GetSuggestions(partialLine) completes the command name or the current argument;
-    /// SetOpen(bool) opens and closes the console and raise OnConsoleToggled.
+    /// SetOpen(bool) opens and closes the console and raises OnConsoleToggled.
     /// </summary>
     public static class UniTerminal
     {
